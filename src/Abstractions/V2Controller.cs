@@ -1,0 +1,42 @@
+using Valmedex.Corelib.Extensions;
+using Microsoft.AspNetCore.Mvc;
+using Valmedex.Corelib.Filters;
+
+namespace Valmedex.Corelib.Abstractions;
+    /// <summary>
+    /// ApiResultFilter wraps this controller's action results in the common response shape.
+    /// </summary>
+    [Route("api/v{version:apiVersion}/[Controller]")]
+    [ApiResultFilter]
+    [ApiController]
+    public abstract class V2Controller:ControllerBase
+    {
+        public V2Controller(){}
+
+    /// <summary>
+    /// Check if the request is from stock market person to prevent spam requests
+    /// </summary>
+    protected bool RequestIsFromStockMarket()
+        {
+            #region Block crawlers in stock exchange and allow only humans
+            // Anonymous users, and users whose name does not start with "seo10", always get false.
+            // Only the others reach the address check.
+            if (User.Identity.IsAuthenticated == true && User.Identity.GetUserName().StartsWith("seo10") == true)
+            {
+                var clientIpAddress = this.Request.GetIpAddressString();
+    
+                // Compares the address text against two bounds using the default string
+                // comparison.
+                if (string.Compare(clientIpAddress ,"203.0.113.204") != 1 || string.Compare(clientIpAddress ,"203.0.113.209") != -1)
+                    {
+                        return true;
+                    }
+        
+                return false;
+            }
+        
+            #endregion
+    
+            return false;
+        }
+    }

@@ -1,0 +1,41 @@
+using FluentValidation;
+using MediatR;
+
+namespace Valmedex.Corelib.Behaviors;
+
+/// <summary>
+/// Runs every registered FluentValidation validator for the request before its handler is called.
+/// </summary>
+public class ValidationBehavior<TRequest, TResponse> : IPipelineBehavior<TRequest, TResponse>
+{
+    private readonly IEnumerable<IValidator<TRequest>> _validators;
+
+    public ValidationBehavior(IEnumerable<IValidator<TRequest>> validators)
+    {
+        _validators = validators;
+    }
+    
+    public async Task<TResponse> Handle(TRequest request, RequestHandlerDelegate<TResponse> next, CancellationToken cancellationToken)
+    {
+        var context = new ValidationContext<TRequest>(request);
+
+        // All validators run at the same time against one shared context. With no validators
+        // registered, the request goes straight to the handler.
+        var validationResults = await Task.WhenAll(_validators.Select(validator =>
+            validator.ValidateAsync(context, cancellationToken)));
+
+        // Only the first failure is kept, so the client sees one error message even if several
+        // rules fail.
+        var failures = validationResults
+            .Where(validationResult => !validationResult.IsValid)
+            .SelectMany(validationFailure => validationFailure.Errors)
+            .FirstOrDefault();
+
+        if (failures is not null)
+        {
+            throw new ValidationException(failures.ErrorMessage);
+        }
+
+        return await next(cancellationToken);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valmedex.Corelib.Domain;
+
+/// <summary>
+/// Typed key on top of the untyped marker interface.
+/// </summary>
+public interface IEntity<TKey>:IEntity
+{
+    TKey Id { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace Valmedex.Corelib.Helpers;
+
+public interface IWebHelper
+{
+    string GetCurrentIpAddress();
+    string GetRawUrl();
+    string GetUrlReferrer();
+    bool IsAjaxRequest();
+}

@@ -1,0 +1,7 @@
+namespace Valmedex.Corelib.Settings;
+
+public class ElasticSettings
+{
+    public string DefaultIndexName { get; set; }
+    public string ElasticSearchUrl { get; set; }
+}

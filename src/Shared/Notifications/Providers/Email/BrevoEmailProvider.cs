@@ -1,0 +1,48 @@
+using System.Net.Http.Headers;
+using System.Text.Json;
+using Microsoft.Extensions.Options;
+using Valmedex.Corelib.Shared.Notifications.Models;
+using brevo_csharp.Api;
+using to_model = brevo_csharp.Model;
+
+namespace Valmedex.Corelib.Shared.Notifications.Providers.Email;
+
+public sealed class BrevoEmailProvider : IEmailProvider
+{
+    private readonly BrevoOptions _options;
+
+    public BrevoEmailProvider(IOptions<BrevoOptions> options)
+    {
+        _options = options.Value;
+    }
+
+    public string Name => "Brevo";
+
+    public async Task SendAsync(EmailMessage message, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+
+        var client = new brevo_csharp.Api.TransactionalEmailsApi(new brevo_csharp.Client.Configuration
+        {
+            Timeout = _options.TimeoutMilliseconds,
+            ApiKey =
+            {
+                ["api-key"] = _options.ApiKey
+            }
+
+        });
+
+        var sender = new to_model.SendSmtpEmailSender(_options.FromName, _options.FromEmail);
+        var toList = new List<to_model.SendSmtpEmailTo>
+        {
+            new to_model.SendSmtpEmailTo(message.ToEmail, message.ToName)
+        };
+        var emailBody = new to_model.SendSmtpEmail(
+            sender,
+            toList,
+            htmlContent: message.Body,
+            subject: message.Subject
+        );
+        await client.SendTransacEmailAsync(emailBody);
+    }
+}
