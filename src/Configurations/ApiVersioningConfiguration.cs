@@ -14,6 +14,9 @@ public static class ApiVersioningConfiguration
         {
             options.AssumeDefaultVersionWhenUnspecified = true;
             options.DefaultApiVersion = new ApiVersion(1, 0);
-        });
+        })
+        .AddMvc()
+        // One API explorer group per version ("v1", "v2", ...), as Swagger's per-version documents expect.
+        .AddApiExplorer(options => options.GroupNameFormat = "'v'VVV");
     }
 }

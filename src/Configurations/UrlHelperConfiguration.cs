@@ -19,10 +19,10 @@ public static class UrlHelperConfiguration
         services.AddSingleton<IActionContextAccessor, ActionContextAccessor>();
         // Built per request from the current action context, so it can only be resolved while an
         // action is executing.
-        services.AddScoped<IUrlHelper, UrlHelper>(implementationFactory =>
+        services.AddScoped<IUrlHelper>(implementationFactory =>
         {
             var actionContext = implementationFactory.GetService<IActionContextAccessor>().ActionContext;
-            return new UrlHelper(actionContext);
+            return implementationFactory.GetRequiredService<IUrlHelperFactory>().GetUrlHelper(actionContext);
         });
         // Scoped so it shares the same request-bound IUrlHelper.
         services.AddScoped(implementationFactory =>

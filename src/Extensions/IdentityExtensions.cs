@@ -44,4 +44,9 @@ public static class IdentityExtensions
     {
         return identity?.FindFirstValue(ClaimTypes.Name);
     }
+
+    public static List<string> GetRoles(this ClaimsPrincipal principal)
+    {
+        return principal.FindAll(ClaimTypes.Role).Select(claim => claim.Value).ToList();
+    }
 }

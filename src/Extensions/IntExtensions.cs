@@ -31,7 +31,7 @@ public static class IntExtensions
 
         // Word tables indexed by digit value: units, ten to nineteen, tens, and hundreds. Index 0
         // of the units, tens and hundreds tables is never read, since zero digits are skipped.
-        string[] yekan = { "-", "یک", "دو", "سه", "چهار", "پنح", "شش", "هفت", "هشت", "نه" };
+        string[] yekan = { "-", "یک", "دو", "سه", "چهار", "پنج", "شش", "هفت", "هشت", "نه" };
         string[] dahgan = { "ده", "یازده", "دوازده", "سیزده", "چهارده", "پانزده", "شانزده", "هفده", "هجده", "نوزده" };
         string[] dahgan2 = { "-", "ده", "بیست", "سی", "چهل", "پنجاه", "شصت", "هفتاد", "هشتاد", "نود" };
         string[] sadgan = { "-", "یک صد", "دویست", "سیصد", "چهارصد", "پانصد", "ششصد", "هفصد", "هشصد", "نهصد" };
@@ -78,6 +78,8 @@ public static class IntExtensions
                     }
                     else if (numStr != "0")
                         strres += yekan[Convert.ToInt32(numStr)] + " هزار و ";
+                    else if (digit / 1000 % 1000 != 0)
+                        strres = strres.TrimEnd('و', ' ') + " هزار و ";
                     else
                         strres = strres.TrimEnd('و', ' ');
                     break;

@@ -15,10 +15,10 @@ public class ApiResultFilterAttribute : ActionFilterAttribute
         {
 
             var apiResult = new ApiResult<object>(
-                isResult: true,
+                isSuccess: true,
                 statusCode: ApiResultStatusCode.Success,
                 data: objectResult.Value,
-                errors: null);
+                message: null);
 
             context.Result = new JsonResult(apiResult)
             {
@@ -28,7 +28,7 @@ public class ApiResultFilterAttribute : ActionFilterAttribute
         else if (context.Result is OkResult okResult)
         {
             var apiResult = new ApiResult(
-                isResult: true,
+                isSuccess: true,
                 statusCode: ApiResultStatusCode.Success,
                 message: ApiResultStatusCode.Success.ToDisplay()
                 );
@@ -81,7 +81,7 @@ public class ApiResultFilterAttribute : ActionFilterAttribute
         else if (context.Result is ContentResult contentResult)
         {
             var apiResult = new ApiResult(
-               isResult: true,
+               isSuccess: true,
                statusCode: ApiResultStatusCode.Success,
                message: contentResult.Content);
 

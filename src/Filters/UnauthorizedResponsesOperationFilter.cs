@@ -36,7 +36,8 @@ public class UnauthorizedResponsesOperationFilter : IOperationFilter
             operation.Responses.TryAdd("403", new OpenApiResponse { Description = "Forbidden" });
         }
 
-        var oAuthScheme = new OpenApiSecuritySchemeReference("OAuth2");
+        var oAuthScheme = new OpenApiSecuritySchemeReference(schemeName, context.Document);
+        operation.Security ??= [];
         operation.Security.Add(new OpenApiSecurityRequirement { [oAuthScheme] = [] });
     }
 }

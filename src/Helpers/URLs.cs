@@ -1,6 +1,6 @@
 namespace Valmedex.Corelib.Helpers;
 
-using Valmedex.Corelib.Core.Domain.SearchAggregate.Dto;
+using Core.Domain.SearchAggregate.Dto;
 
 internal class URLs
 {

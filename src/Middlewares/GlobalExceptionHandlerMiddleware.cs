@@ -27,7 +27,7 @@ public sealed class GlobalExceptionHandlerMiddleware : IDisposable
     private readonly RequestDelegate _next;
     private readonly ILogger<GlobalExceptionHandlerMiddleware> _logger;
     private readonly IWebHostEnvironment _env;
-    private readonly IHub _sentryHub;
+    private readonly IHub? _sentryHub;
     private readonly bool _isSentryEnabled;
 
     private const int RequestTimeoutSeconds = 60;
@@ -41,8 +41,8 @@ public sealed class GlobalExceptionHandlerMiddleware : IDisposable
         RequestDelegate next,
         ILogger<GlobalExceptionHandlerMiddleware> logger,
         IWebHostEnvironment env,
-        IHub sentryHub,
-        IOptions<SentryConfiguration> sentryConfig)
+        IHub? sentryHub = null,
+        IOptions<SentryConfiguration>? sentryConfig = null)
     {
         _next = next ?? throw new ArgumentNullException(nameof(next));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
@@ -61,8 +61,10 @@ public sealed class GlobalExceptionHandlerMiddleware : IDisposable
         var correlationId = GetOrCreateCorrelationId(context);
         context.Items[CorrelationIdTag] = correlationId;
 
-        // Each request gets its own timeout linked to the HTTP abort token.
-        using var timeoutCts = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted);
+        // Each request gets its own timeout linked to the HTTP abort token; the original token
+        // tells a client abort apart from the timeout.
+        var requestAborted = context.RequestAborted;
+        using var timeoutCts = CancellationTokenSource.CreateLinkedTokenSource(requestAborted);
         timeoutCts.CancelAfter(TimeSpan.FromSeconds(RequestTimeoutSeconds));
         context.RequestAborted = timeoutCts.Token;
         using var correlationScope = CorrelationScope.Push(
@@ -73,15 +75,15 @@ public sealed class GlobalExceptionHandlerMiddleware : IDisposable
         {
             await _next(context);
         }
+        catch (OperationCanceledException) when (requestAborted.IsCancellationRequested)
+        {
+            // Cancellation is not necessarily a server failure: a caller-initiated abort
+            // returns 499, while a normal timeout returns 504.
+            HandleClientClosedRequest(context, correlationId);
+        }
         catch (OperationCanceledException) when (timeoutCts.Token.IsCancellationRequested)
         {
-            // Cancellation is not necessarily a server failure: a normal timeout
-            // returns 504, while a caller-initiated abort returns 499.
             await HandleTimeoutException(context, correlationId);
-        }
-        catch (OperationCanceledException) when (context.RequestAborted.IsCancellationRequested)
-        {
-            HandleClientClosedRequest(context, correlationId);
         }
         catch (UnauthorizedAccessException ex)
         {

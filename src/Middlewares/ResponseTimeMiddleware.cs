@@ -141,7 +141,7 @@ namespace Valmedex.Corelib.Middlewares
 
         private static readonly string[] _blackList =
         [
-            "/swagggger",
+            "/swagger",
             "/favicon",
             "/hangfire"
         ];

@@ -3,7 +3,7 @@ namespace Valmedex.Corelib.Scheduler;
 /// <summary>
 /// The single entry point a scheduled job exposes to the scheduler.
 /// </summary>
-public interface IJob
+public interface ICronJob
 {
     Task ExecuteAsync();
 }

@@ -13,7 +13,7 @@ namespace Valmedex.Corelib.Swagger
                 // Serving from "/api/" and replacing the template turns
                 // "/api/v{version}/companies" with document version "v1" into "/api/v1/companies".
                 // Paths without the template keep their key.
-                path.Value.Servers.Add(new OpenApiServer { Url = "/api/" });
+                (((OpenApiPathItem)path.Value).Servers ??= []).Add(new OpenApiServer { Url = "/api/" });
                 newPaths.Add(
                     path.Key.Replace("api/v{version}/", swaggerDoc.Info.Version + "/"),
                     path.Value

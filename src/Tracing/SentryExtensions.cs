@@ -20,6 +20,8 @@ namespace Valmedex.Corelib.Tracing
         {
             var sentryConfig = new SentryConfiguration();
             configuration.GetSection("Sentry").Bind(sentryConfig);
+            // The exception handlers read the same section through IOptions<SentryConfiguration>.
+            builder.ConfigureServices(services => services.Configure<SentryConfiguration>(configuration.GetSection("Sentry")));
 
             if (!sentryConfig.Enabled)
             {

@@ -3,6 +3,13 @@ using Valmedex.Corelib.Domain;
 namespace Valmedex.Corelib.EventMessage.EntityVisitEvent;
 
 /// <summary>
+/// Common base of the entity visit events.
+/// </summary>
+public abstract class BaseEntityVisitedEvent
+{
+}
+
+/// <summary>
 /// Visit event for products; the nested enum keeps its wire value 3 as a byte.
 /// </summary>
 public class ProductEntityVisitedEvent : BaseEntityVisitedEvent

@@ -1,3 +1,5 @@
+using Valmedex.Corelib.Enums;
+
 namespace Valmedex.Corelib.RateLimit.Models;
 
 /// <summary>
@@ -18,6 +20,31 @@ public class RateLimitContext
     public string IpAddress { get; set; } = string.Empty;
     
     public string? UserAgent { get; set; }
+
+    public string Endpoint { get; set; } = string.Empty;
+
+    public string Controller { get; set; } = string.Empty;
+
+    public string? Group { get; set; }
+
+    public PackageEnum? Package { get; set; }
+
+    public DateTime RequestTime { get; set; }
+
+    public bool HasFingerprint { get; set; }
+
+    public string? Fingerprint { get; set; }
+
+    public bool IsGiftEligible { get; set; }
+
+    public bool IsGift { get; set; }
+
+    /// <summary>
+    /// The normalized client IP that the anonymous dual policy keys and whitelists on.
+    /// </summary>
+    public string? CanonicalIpAddress { get; set; }
+
+    public HttpRequest? HttpRequest { get; set; }
 
     /// <summary>
     /// The default scheme is "IpAddress" when the caller sets nothing.

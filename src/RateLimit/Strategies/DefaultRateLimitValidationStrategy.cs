@@ -69,7 +69,9 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
             _ => null
         };
 
-        return resultEnum?.GetDisplayName();
+        return resultEnum is not null && System.Enum.IsDefined(resultEnum.GetType(), resultEnum)
+            ? resultEnum.GetDisplayName()
+            : null;
     }
 
     /// <summary>
@@ -187,10 +189,10 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
     {
         string canonicalIp = ResolveCanonicalIp(context);
         // A fingerprint flag with a blank value is treated as no fingerprint. Identity then falls
-        // back to the canonical IP, and both requests below count against the same IP target under
-        // different limits.
+        // back to the canonical IP under the no-fingerprint scope, so its counter stays apart from
+        // the IP shield below.
         bool hasFingerprint = context.HasFingerprint && !string.IsNullOrWhiteSpace(context.Fingerprint);
-        RateLimitScope identityScope = hasFingerprint ? RateLimitScope.Fingerprint : RateLimitScope.Ip;
+        RateLimitScope identityScope = hasFingerprint ? RateLimitScope.Fingerprint : RateLimitScope.NoFingerprint;
         string identityTarget = hasFingerprint ? context.Fingerprint! : canonicalIp;
 
         // The order is identity counter first, then IP shield. Both counters share the policy's
@@ -388,7 +390,7 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
         // when they have no valid package and are gift-eligible. Everyone else is offered a
         // purchase or upgrade.
         bool offerGift = !context.IsAuthenticated
-            || ((!context.Package.HasValue || context.Package.Value == Enums.PackageEnum.Invalid) && context.IsGiftEligible);
+            || ((!context.Package.HasValue || context.Package.Value == Valmedex.Corelib.Enums.PackageEnum.Invalid) && context.IsGiftEligible);
 
         if (offerGift)
         {

@@ -35,7 +35,7 @@ public sealed class ClientFingerprintValidator : IClientFingerprintValidator
 
         var options = _options.CurrentValue;
 
-        if (options.Mode == ClientFingerprintMode.Md5)
+        if (options.Mode == ClientFingerprintMode.Md5Suffix)
         {
             var hash = MD5HashUtils.ComputeMd5Hash(payload);
             if (hash is not null)

@@ -28,8 +28,12 @@ public static class StorageServiceExtensions
                 SignatureMethod = Amazon.Runtime.SigningAlgorithm.HmacSHA1
             };
 
-            if (!string.IsNullOrWhiteSpace(settings.Region))
+            // Setting RegionEndpoint clears ServiceURL, so beside a custom server the region only
+            // signs the requests.
+            if (!string.IsNullOrWhiteSpace(settings.Region) && string.IsNullOrWhiteSpace(settings.ServiceURL))
                 config.RegionEndpoint = Amazon.RegionEndpoint.GetBySystemName(settings.Region);
+            else if (!string.IsNullOrWhiteSpace(settings.Region))
+                config.AuthenticationRegion = settings.Region;
 
             return new AmazonS3Client(
                 settings.AccessKey,
