@@ -247,6 +247,17 @@ public sealed class GlobalExceptionHandlerMiddleware : IDisposable
         var isClientError = mapping.StatusCode < 500;
         using var _ = BeginUserScope(context);
 
+        SentryId? sentryEventId = null;
+
+        // Report genuine failures only: 5xx server faults are actionable. A 4xx
+        // is a business/validation outcome. Captured before the error is logged,
+        // since Sentry's logger integration would otherwise report the exception
+        // first and the hub then drops this capture as a duplicate (empty id).
+        if (_isSentryEnabled && !isClientError && !context.Response.HasStarted)
+        {
+            sentryEventId = await CaptureExceptionInSentry(context, ex, correlationId);
+        }
+
         // Only genuine failures are logged at Error severity. Business 4xx
         // outcomes are normal behaviour and are logged at Information level.
         if (isClientError)
@@ -261,15 +272,6 @@ public sealed class GlobalExceptionHandlerMiddleware : IDisposable
                 "Cannot write error response because response has already started. CorrelationId: {CorrelationId}",
                 correlationId);
             return;
-        }
-
-        SentryId? sentryEventId = null;
-
-        // Report genuine failures only: 5xx server faults are actionable. A 4xx
-        // is a business/validation outcome.
-        if (_isSentryEnabled && !isClientError)
-        {
-            sentryEventId = await CaptureExceptionInSentry(context, ex, correlationId);
         }
 
         var errorResponse = await CreateErrorResponse(context, ex, mapping, sentryEventId);
