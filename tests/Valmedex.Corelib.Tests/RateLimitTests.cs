@@ -45,7 +45,7 @@ public class RateLimitedController : ControllerBase
 }
 
 /// <summary>
-/// Signs a caller in from the X-Test-User and X-Test-Package headers.
+/// Signs a caller in from the X-Test-User, X-Test-Name and X-Test-Package headers.
 /// </summary>
 internal sealed class HeaderAuthenticationHandler(IOptionsMonitor<AuthenticationSchemeOptions> options, ILoggerFactory logger, UrlEncoder encoder)
     : AuthenticationHandler<AuthenticationSchemeOptions>(options, logger, encoder)
@@ -55,6 +55,8 @@ internal sealed class HeaderAuthenticationHandler(IOptionsMonitor<Authentication
         if (!Request.Headers.TryGetValue("X-Test-User", out var user))
             return Task.FromResult(AuthenticateResult.NoResult());
         var claims = new List<Claim> { new(ClaimTypes.NameIdentifier, user.ToString()) };
+        if (Request.Headers.TryGetValue("X-Test-Name", out var name))
+            claims.Add(new Claim(ClaimTypes.Name, name.ToString()));
         if (Request.Headers.TryGetValue("X-Test-Package", out var package))
             claims.Add(new Claim("package", package.ToString()));
         var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, "Test"));
