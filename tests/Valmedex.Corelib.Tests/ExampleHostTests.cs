@@ -102,6 +102,7 @@ public sealed class ExampleHostTests : IDisposable
         forged.Headers.Add("Fingerprint", payload + "00000");
         Assert.Equal(HttpStatusCode.InternalServerError, (await client.SendAsync(forged)).StatusCode);
         Assert.False((await client.GetAsync("/swagger/v1/swagger.json")).Headers.Contains("X-Response-Time-ms"));
+        Assert.Contains("Valmedex Hangfire Dashboard", await client.GetStringAsync("/hangfire"));
     }
 
     [Fact]

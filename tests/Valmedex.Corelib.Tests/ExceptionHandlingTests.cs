@@ -238,6 +238,7 @@ public class JwtAuthenticationTests
     }
 }
 
+[Collection("LegacyConfig")]
 public class SentryTests
 {
     [Fact]

@@ -49,7 +49,7 @@ public class LegacyHelperTests
         });
         await using var app = await TestApp.StartAsync(builder =>
         {
-            builder.Services.AddControllers().AddApplicationPart(typeof(FeatureController).Assembly);
+            TestApp.AddTestControllers(builder.Services);
             builder.Services.AddAuthentication("Test").AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, HeaderAuthenticationHandler>("Test", null);
         }, app =>
         {
@@ -159,6 +159,29 @@ public class SchedulerTests
             await Task.Delay(100);
         Assert.Equal(before + 1, CountingJob.Runs);
 
+        await host.StopAsync();
+    }
+
+    public static void FailingWork() => throw new InvalidOperationException("job-broke");
+
+    [Fact]
+    public async Task With_Sentry_on_a_failing_job_is_reported()
+    {
+        using var sentry = new LocalHttpServer(_ => (200, "{}", null));
+        using var sdk = Sentry.SentrySdk.Init(options => options.Dsn = $"http://public@127.0.0.1:{sentry.Port}/1");
+        using var host = Host.CreateDefaultBuilder()
+            .ValmedexHostedService<CountingJob>(enableSentry: true)
+            .ConfigureServices(services => services.AddTransient<Valmedex.Corelib.Example.Jobs.HeartbeatJob>())
+            .Build();
+        await host.StartAsync();
+
+        var jobId = BackgroundJob.Enqueue(() => FailingWork());
+
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        LocalHttpServer.Request envelope;
+        do envelope = sentry.Next(30);
+        while (!envelope.Body.Contains("job-broke") && DateTime.UtcNow < deadline);
+        Assert.Contains(jobId, envelope.Body);
         await host.StopAsync();
     }
 }

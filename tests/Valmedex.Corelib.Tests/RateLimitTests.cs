@@ -96,7 +96,7 @@ public sealed class RateLimitTests : IAsyncLifetime
         TestApp.StartAsync(builder =>
         {
             builder.Configuration.AddInMemoryCollection(settings);
-            builder.Services.AddControllers().AddApplicationPart(typeof(RateLimitedController).Assembly);
+            TestApp.AddTestControllers(builder.Services);
             builder.Services.AddAuthentication("Test").AddScheme<AuthenticationSchemeOptions, HeaderAuthenticationHandler>("Test", null);
             builder.Services.AddCustomRedis(builder.Configuration.GetSection("Redis").Get<RedisSettings>()!);
             builder.Services.AddRateLimiting(builder.Configuration);

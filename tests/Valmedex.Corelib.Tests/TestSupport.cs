@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.TestHost;
+using Valmedex.Corelib.Configurations;
 
 namespace Valmedex.Corelib.Tests;
 
@@ -24,6 +25,15 @@ internal static class TestApp
         pipeline(app);
         await app.StartAsync();
         return app;
+    }
+
+    /// <summary>
+    /// The controllers of this assembly; some derive from the library's versioned base controllers.
+    /// </summary>
+    public static void AddTestControllers(IServiceCollection services)
+    {
+        services.AddControllers().AddApplicationPart(typeof(TestApp).Assembly);
+        services.AddCustomApiVersioning();
     }
 }
 
