@@ -112,10 +112,13 @@ public sealed class RateLimitTests : IAsyncLifetime
     {
         await _app.DisposeAsync();
         var server = _redis.GetServer(_redis.GetEndPoints()[0]);
-        foreach (var key in server.Keys(pattern: $"*{_run}*").ToArray())
-            await _redis.GetDatabase().KeyDeleteAsync(key);
+        foreach (var pattern in new[] { $"*{_run}*", $"*{Ip(0)[..^1]}*", $"*{User(8)}*", $"*{User(9)}*" })
+            foreach (var key in server.Keys(pattern: pattern).ToArray())
+                await _redis.GetDatabase().KeyDeleteAsync(key);
         _redis.Dispose();
     }
+
+    private string User(int first) => $"{first}{Convert.ToInt64(_run, 16) % 100000}";
 
     private string Ip(int last) => $"10.{Convert.ToInt32(_run[..2], 16)}.{Convert.ToInt32(_run[2..4], 16)}.{last}";
 
@@ -173,10 +176,10 @@ public sealed class RateLimitTests : IAsyncLifetime
     {
         var person = new List<string?>();
         for (var i = 0; i < 4; i++)
-            person.Add(Remaining(await GetAsync("/rl/tiered", Ip(2), user: $"9{Convert.ToInt64(_run, 16) % 100000}", package: "Person")));
+            person.Add(Remaining(await GetAsync("/rl/tiered", Ip(2), user: User(9), package: "Person")));
         Assert.Equal(["3", "2", "1", "0"], person);
 
-        var freeUser = $"8{Convert.ToInt64(_run, 16) % 100000}";
+        var freeUser = User(8);
         Assert.Equal("1", Remaining(await GetAsync("/rl/tiered", Ip(2), user: freeUser)));
         Assert.Equal("0", Remaining(await GetAsync("/rl/tiered", Ip(2), user: freeUser)));
         Assert.Equal(HttpStatusCode.TooManyRequests, (await GetAsync("/rl/tiered", Ip(2), user: freeUser)).StatusCode);
