@@ -117,6 +117,17 @@ public class GlobalExceptionHandlerTests
     }
 
     [Fact]
+    public async Task A_request_running_past_sixty_seconds_is_answered_504()
+    {
+        await using var app = await StartAsync();
+
+        var response = await app.GetTestClient().GetAsync("/wait");
+
+        Assert.Equal(HttpStatusCode.GatewayTimeout, response.StatusCode);
+        Assert.Equal("Request timed out", JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("ErrorMessage").GetString());
+    }
+
+    [Fact]
     public async Task Client_abort_is_answered_499_not_504()
     {
         var status = new TaskCompletionSource<int>();

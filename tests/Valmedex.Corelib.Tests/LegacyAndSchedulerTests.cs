@@ -85,9 +85,11 @@ public class LegacyHelperTests
     }
 
     [Fact]
-    public async Task Static_helpers_take_their_offline_branches()
+    public async Task Static_helpers_call_n8n_and_take_their_offline_branches()
     {
-        UseLegacySettings(new() { ["ValmedexLegacyHelpers:N8nBaseUrl"] = "http://127.0.0.1:9" });
+        using var n8n = new LocalHttpServer(request => (200, "hooked " + request.PathAndQuery, null));
+        UseLegacySettings(new() { ["ValmedexLegacyHelpers:N8nBaseUrl"] = n8n.BaseUrl + "/" });
+        Assert.Equal("hooked /webhook/signup?a=1&b=2", await StaticHelpers.N8N("signup", "a=1", "b=2"));
 
         var sms = await Assert.ThrowsAsync<InvalidOperationException>(() => StaticHelpers.SMSAsync("09120000000", "hi"));
         Assert.Contains("KavenegarApiKey", sms.Message);
