@@ -117,6 +117,24 @@ public class CallApiTests
     }
 }
 
+public class CompanyCacheQueueTests
+{
+    [Fact]
+    public void Company_search_updates_are_queued_to_the_file_only_for_real_ids()
+    {
+        var file = Path.Combine(Directory.GetCurrentDirectory(), "UpdateCompanySearch.txt");
+        File.Delete(file);
+        using var client = new HttpClient();
+
+        Assert.True(client.QueueUpdateCompanySearch(999));
+        Assert.False(File.Exists(file));
+        Assert.True(client.QueueUpdateCompanySearch(1500));
+        Assert.True(client.QueueUpdateCompanySearch(1500));
+        Assert.Equal("1500\r\n1500\r\n", File.ReadAllText(file));
+        File.Delete(file);
+    }
+}
+
 [Cron(CronExpression.EVERY_HOUR)]
 public class CountingJob : ICronJob
 {
