@@ -34,7 +34,7 @@ public static class IntExtensions
         string[] yekan = { "-", "یک", "دو", "سه", "چهار", "پنج", "شش", "هفت", "هشت", "نه" };
         string[] dahgan = { "ده", "یازده", "دوازده", "سیزده", "چهارده", "پانزده", "شانزده", "هفده", "هجده", "نوزده" };
         string[] dahgan2 = { "-", "ده", "بیست", "سی", "چهل", "پنجاه", "شصت", "هفتاد", "هشتاد", "نود" };
-        string[] sadgan = { "-", "یک صد", "دویست", "سیصد", "چهارصد", "پانصد", "ششصد", "هفصد", "هشصد", "نهصد" };
+        string[] sadgan = { "-", "یک صد", "دویست", "سیصد", "چهارصد", "پانصد", "ششصد", "هفتصد", "هشتصد", "نهصد" };
         string strres = string.Empty;
         var isNumberBeteen10To19Hezar = false;
 
@@ -56,8 +56,6 @@ public static class IntExtensions
                 case 6:
                     if (numStr != "0")
                         strres += sadgan[Convert.ToInt32(numStr)] + " و ";
-                    else
-                        strres = strres.TrimEnd('و', ' ');
                     break;
 
                 case 5:
@@ -80,8 +78,6 @@ public static class IntExtensions
                         strres += yekan[Convert.ToInt32(numStr)] + " هزار و ";
                     else if (digit / 1000 % 1000 != 0)
                         strres = strres.TrimEnd('و', ' ') + " هزار و ";
-                    else
-                        strres = strres.TrimEnd('و', ' ');
                     break;
 
                 case 3:

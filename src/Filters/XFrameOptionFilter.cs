@@ -5,6 +5,12 @@ namespace Valmedex.Corelib.Filters;
 
 public class XFrameOptionFilter : ResultFilterAttribute
 {
+    public override void OnResultExecuting(ResultExecutingContext context)
+    {
+        context.HttpContext.Response.OnStarting(OnResponseStartingRemoveXFrameOptions, context.HttpContext);
+        base.OnResultExecuting(context);
+    }
+
     public Task OnResponseStartingRemoveXFrameOptions(object state)
     {
         if (state is HttpContext httpContext && httpContext.Request.Path == "/blah")

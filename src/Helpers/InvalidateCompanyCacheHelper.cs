@@ -36,6 +36,7 @@ namespace Valmedex.Corelib.Helpers
                 return true;
 
             try{        
+                File.AppendAllText("CompanyCacheInvalidate.txt", companyId + "\r\n");
                 return true;
             } catch {}
             return false;

@@ -56,6 +56,16 @@ public class TextAndNumberTests
     [InlineData(2500000, "دو میلیون و پانصد هزار")]
     [InlineData(2000000, "دو میلیون")]
     [InlineData(1001, "یک هزار و یک")]
+    [InlineData(1000005, "یک میلیون و پنج")]
+    [InlineData(1050000, "یک میلیون و پنجاه هزار")]
+    [InlineData(1001000, "یک میلیون و یک هزار")]
+    [InlineData(1000500, "یک میلیون و پانصد")]
+    [InlineData(1010010, "یک میلیون و ده هزار و ده")]
+    [InlineData(1234567, "یک میلیون و دویست و سی و چهار هزار و پانصد و شصت و هفت")]
+    [InlineData(1000000, "یک میلیون")]
+    [InlineData(20005, "بیست هزار و پنج")]
+    [InlineData(819, "هشتصد و نوزده")]
+    [InlineData(700, "هفتصد")]
     public void ToText_spells_numbers_in_Persian(int number, string expected)
     {
         Assert.Equal(expected, number.ToText());

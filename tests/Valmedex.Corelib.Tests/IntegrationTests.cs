@@ -55,6 +55,7 @@ public class ObjectStorageTests
             options.AccessKey = "test";
             options.SecretKey = "test";
             options.DefaultMaxSize = 1024;
+            options.MimeTypeMaxSizes["image/jpeg"] = 512;
             options.AllowedMimeTypes = ["image/png", "application/octet-stream"];
             options.AddValidationRule(new NoExecutablesRule());
         });
@@ -77,6 +78,7 @@ public class ObjectStorageTests
 
         Assert.Equal("File is null or empty", (await storage.UploadFileAsync(File("a.png", "image/png", 0), BucketTypes.valmedex)).ErrorMessage);
         Assert.Equal("File size exceeds limit of 1024 bytes", (await storage.UploadFileAsync(File("a.png", "image/png", 2048), BucketTypes.valmedex)).ErrorMessage);
+        Assert.Equal("File size exceeds limit of 512 bytes", (await storage.UploadFileAsync(File("a.jpg", "image/jpeg", 600), BucketTypes.valmedex)).ErrorMessage);
         Assert.Equal("Unsupported MIME type: text/html", (await storage.UploadFileAsync(File("a.html", "text/html", 5), BucketTypes.valmedex)).ErrorMessage);
         Assert.Equal("Executables are not accepted", (await storage.UploadFileAsync(File("a.exe", "application/octet-stream", 5), BucketTypes.valmedex)).ErrorMessage);
     }

@@ -119,17 +119,22 @@ public class CallApiTests
 
 public class CompanyCacheQueueTests
 {
-    [Fact]
-    public void Company_search_updates_are_queued_to_the_file_only_for_real_ids()
+    [Theory]
+    [InlineData("UpdateCompanySearch.txt")]
+    [InlineData("CompanyCacheInvalidate.txt")]
+    public void Company_ids_are_queued_to_their_file_only_for_real_ids(string fileName)
     {
-        var file = Path.Combine(Directory.GetCurrentDirectory(), "UpdateCompanySearch.txt");
+        Func<HttpClient, long, bool> queue = fileName == "UpdateCompanySearch.txt"
+            ? InvalidateCompanyCacheHelper.QueueUpdateCompanySearch
+            : InvalidateCompanyCacheHelper.QueueInvalidateCompanyData;
+        var file = Path.Combine(Directory.GetCurrentDirectory(), fileName);
         File.Delete(file);
         using var client = new HttpClient();
 
-        Assert.True(client.QueueUpdateCompanySearch(999));
+        Assert.True(queue(client, 999));
         Assert.False(File.Exists(file));
-        Assert.True(client.QueueUpdateCompanySearch(1500));
-        Assert.True(client.QueueUpdateCompanySearch(1500));
+        Assert.True(queue(client, 1500));
+        Assert.True(queue(client, 1500));
         Assert.Equal("1500\r\n1500\r\n", File.ReadAllText(file));
         File.Delete(file);
     }

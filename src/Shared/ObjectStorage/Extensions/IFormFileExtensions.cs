@@ -56,7 +56,7 @@ public static class IFormFileExtensions
         // The size check runs before the MIME check, so an oversized file of a disallowed type
         // reports size.
         if (!ValidateFileSize(file, _settings))
-            return StorageOperationResult<bool>.Failure($"File size exceeds limit of {_settings.DefaultMaxSize} bytes");
+            return StorageOperationResult<bool>.Failure($"File size exceeds limit of {MaxSizeFor(file, _settings)} bytes");
 
         if (!ValidateMimeType(file, _settings))
             return StorageOperationResult<bool>.Failure($"Unsupported MIME type: {file.ContentType}");
@@ -72,12 +72,15 @@ public static class IFormFileExtensions
 
     private static bool ValidateFileSize(IFormFile file, ObjectStorageSettings _settings)
     {
-        // Lookup matches ContentType exactly as the client sent it, with the dictionary's default
-        // comparer.
-        var maxAllowed = _settings.MimeTypeMaxSizes.GetValueOrDefault(file.ContentType, _settings.DefaultMaxSize);
+        var maxAllowed = MaxSizeFor(file, _settings);
         // A file exactly at the limit passes.
         return file.Length <= maxAllowed;
     }
+
+    // Lookup matches ContentType exactly as the client sent it, with the dictionary's default
+    // comparer.
+    private static long MaxSizeFor(IFormFile file, ObjectStorageSettings _settings) =>
+        _settings.MimeTypeMaxSizes.GetValueOrDefault(file.ContentType, _settings.DefaultMaxSize);
 
     private static bool ValidateMimeType(IFormFile file, ObjectStorageSettings _settings)
     {
