@@ -132,7 +132,7 @@ public class ApiResult<TData> : ApiResult where TData : class
 
     public static implicit operator ApiResult<TData>(OkObjectResult result)
     {
-        var message = result.Value?.ToString();
+        string message = null;
 
         if (result.Value is SerializableError serializableError)
         {
@@ -140,7 +140,7 @@ public class ApiResult<TData> : ApiResult where TData : class
             message = string.Join(" | ", errorMessages);
         }
             
-        return new ApiResult<TData>(true, ApiResultStatusCode.Success, null, message);
+        return new ApiResult<TData>(true, ApiResultStatusCode.Success, result.Value as TData, message);
     }
 
     public static implicit operator ApiResult<TData>(UnauthorizedResult result)

@@ -1,5 +1,6 @@
 using Valmedex.Corelib.Extensions;
 using Microsoft.AspNetCore.Mvc;
+using System.Net;
 using Valmedex.Corelib.Filters;
 
 namespace Valmedex.Corelib.Abstractions;
@@ -25,9 +26,8 @@ namespace Valmedex.Corelib.Abstractions;
             {
                 var clientIpAddress = this.Request.GetIpAddressString();
     
-                // Compares the address text against two bounds using the default string
-                // comparison.
-                if (string.Compare(clientIpAddress ,"203.0.113.204") != 1 || string.Compare(clientIpAddress ,"203.0.113.209") != -1)
+                // True when the address lies strictly between 203.0.113.204 and 203.0.113.209, compared as numbers.
+                if (IPAddress.TryParse(clientIpAddress, out var address) && address.GetAddressBytes() is [203, 0, 113, > 204 and < 209])
                     {
                         return true;
                     }

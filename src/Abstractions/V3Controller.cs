@@ -1,5 +1,6 @@
 using Valmedex.Corelib.Extensions;
 using Microsoft.AspNetCore.Mvc;
+using System.Net;
 
 namespace Valmedex.Corelib.Abstractions;
 
@@ -22,8 +23,8 @@ public abstract class V3Controller:ControllerBase
         {
             var clientIpAddress = this.Request.GetIpAddressString();
     
-            // Ordinal text comparison against two fixed address bounds.
-            if (string.Compare(clientIpAddress ,"203.0.113.204") != 1 || string.Compare(clientIpAddress ,"203.0.113.209") != -1)
+            // True when the address lies strictly between 203.0.113.204 and 203.0.113.209, compared as numbers.
+            if (IPAddress.TryParse(clientIpAddress, out var address) && address.GetAddressBytes() is [203, 0, 113, > 204 and < 209])
             {
                 return true;
             }

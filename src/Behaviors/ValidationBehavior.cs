@@ -17,12 +17,11 @@ public class ValidationBehavior<TRequest, TResponse> : IPipelineBehavior<TReques
     
     public async Task<TResponse> Handle(TRequest request, RequestHandlerDelegate<TResponse> next, CancellationToken cancellationToken)
     {
-        var context = new ValidationContext<TRequest>(request);
-
-        // All validators run at the same time against one shared context. With no validators
-        // registered, the request goes straight to the handler.
+        // All validators run at the same time, each against a context of its own, since a context's
+        // failure list is not safe to share. With no validators registered, the request goes
+        // straight to the handler.
         var validationResults = await Task.WhenAll(_validators.Select(validator =>
-            validator.ValidateAsync(context, cancellationToken)));
+            validator.ValidateAsync(new ValidationContext<TRequest>(request), cancellationToken)));
 
         // Only the first failure is kept, so the client sees one error message even if several
         // rules fail.

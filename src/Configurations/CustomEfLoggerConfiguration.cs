@@ -49,7 +49,7 @@ public class CustomEfLoggerConfiguration : ILoggerProvider
         );
 
         private static readonly Regex ParameterRegex = new Regex(
-            @"(?<name>@\w+)\s*=\s*'?(?<value>[^']*)'?(?:\s*\((?:Type\s*=\s*)?\w+\s*=\s*\w+(?:,\s*(?:Size|Precision|Scale)\s*=\s*\d+)*\))?",
+            @"(?<name>@\w+)\s*=\s*(?:'(?<value>[^']*)'|(?<value>[^\s,']*))(?:\s*\((?:Type\s*=\s*)?\w+\s*=\s*\w+(?:,\s*(?:Size|Precision|Scale)\s*=\s*\d+)*\))?",
             RegexOptions.IgnoreCase | RegexOptions.Compiled
         );
 
@@ -224,27 +224,26 @@ public class CustomEfLoggerConfiguration : ILoggerProvider
                 string valueString = parameters[paramName];
                 string valueSqlRepresentation;
 
-                // NumberStyles.Any also accepts thousands separators and currency symbols, so
-                // "1,000" is emitted unchanged.
-                if (long.TryParse(valueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out _) ||
-                    int.TryParse(valueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out _) ||
-                    short.TryParse(valueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out _) ||
-                    byte.TryParse(valueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out _))
+                // Only plain numbers count: text with thousands separators, a currency sign or
+                // parentheses, such as "1,000", is quoted below like any other text.
+                if (long.TryParse(valueString, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out _) ||
+                    int.TryParse(valueString, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out _) ||
+                    short.TryParse(valueString, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out _) ||
+                    byte.TryParse(valueString, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out _))
                 {
                     valueSqlRepresentation = valueString;
                 }
-                else if (decimal.TryParse(valueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out _) ||
-                         double.TryParse(valueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out _) ||
-                         float.TryParse(valueString, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out _))
+                else if (decimal.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _) ||
+                         double.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _) ||
+                         float.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _))
                 {
-                    // Replaces commas with dots: "1,5" becomes "1.5".
                     valueSqlRepresentation = valueString.Replace(",", ".");
                 }
                 else if (bool.TryParse(valueString, out bool boolVal))
                 {
                     valueSqlRepresentation = boolVal ? "TRUE" : "FALSE";
                 }
-                else if (DateTime.TryParse(valueString, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out var dtVal))
+                else if (DateTime.TryParse(valueString, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out var dtVal))
                 {
                     valueSqlRepresentation = $"'{dtVal:yyyy-MM-dd HH:mm:ss.fff}'";
                 }
@@ -269,7 +268,8 @@ public class CustomEfLoggerConfiguration : ILoggerProvider
                 // character.
                 string pattern = $@"(?<=[^\w]){Regex.Escape(paramName)}(?=[^\w]|$)|(?<=^){Regex.Escape(paramName)}(?=[^\w]|$)";
 
-                interpolatedSql = Regex.Replace(interpolatedSql, pattern, valueSqlRepresentation);
+                // The value is inserted as it is: a '$' in it is no substitution pattern.
+                interpolatedSql = Regex.Replace(interpolatedSql, pattern, _ => valueSqlRepresentation);
                 // Repeats the start-of-text case for names the lookbehind alternative misses.
                 if (interpolatedSql.StartsWith(paramName + " ") || interpolatedSql.StartsWith(paramName + ")") || interpolatedSql.StartsWith(paramName + ",") || interpolatedSql.StartsWith(paramName + ";") || interpolatedSql == paramName)
                 {

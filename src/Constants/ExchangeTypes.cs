@@ -8,5 +8,5 @@ public static class ExchangeTypes
     public const string Direct = "direct";
     public const string Fanout = "fanout";
     public const string Topic = "topic";
-    public const string Header = "header";
+    public const string Header = "headers";
 }

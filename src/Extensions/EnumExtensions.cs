@@ -48,7 +48,7 @@ public static class EnumExtensions
 
         return attribute == null
             ? value.ToString()
-            : attribute.GetType().GetProperty(property.ToString()).GetValue(attribute, null).ToString();
+            : attribute.GetType().GetProperty(property.ToString()).GetValue(attribute, null)?.ToString() ?? value.ToString();
     }
     public static Dictionary<int, string> ToDictionary(this Enum value)
     {

@@ -83,6 +83,8 @@ public static class HttpRequestExtensions
     /// <returns>string</returns>
     public static string GetAmpPath(this HttpRequest httpRequest)
     {
-        return "/" + httpRequest.Path.ToString().Trim('/') + "/AMP/";
+        var path = httpRequest.Path.ToString().Trim('/');
+        // The site root gives "/AMP/", not "//AMP/", which a browser reads as another host.
+        return path.Length == 0 ? "/AMP/" : "/" + path + "/AMP/";
     }
 }

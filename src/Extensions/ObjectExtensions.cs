@@ -23,7 +23,9 @@ public static class ObjectExtensions
             negative = true;
         }
 
-        num = num.Replace(".0000", "");
+        // Only a whole ".0000" fraction is dropped; "1.00005" keeps its point.
+        if (num.EndsWith(".0000"))
+            num = num[..^".0000".Length];
         if (!num.Contains("."))
             num += ".00";
 

@@ -6,6 +6,7 @@ using Valmedex.Corelib.Abstractions;
 using Valmedex.Corelib.Extensions;
 using Valmedex.Corelib.Helpers;
 using Valmedex.Corelib.Models;
+using Valmedex.Corelib.Security.ClientIp;
 using System.Net;
 
 namespace Valmedex.Corelib.Filters;
@@ -46,13 +47,15 @@ public class RequestLimitAttribute : System.Attribute, IActionFilter
         var now = DateTime.Now;
         var whileAgo = now.AddMinutes(-30);
         int visitCount = 0;
-        for (int i = 0; i < requestModel.Time.Count; i++)
-        {
-            if (requestModel.Time[i] > whileAgo)
+        // Requests from one IP share this list, so reads and writes take its lock.
+        lock (requestModel.Time)
+            for (int i = 0; i < requestModel.Time.Count; i++)
             {
-                visitCount++;
+                if (requestModel.Time[i] > whileAgo)
+                {
+                    visitCount++;
+                }
             }
-        }
 
         if (context.HttpContext.Request.Headers.ContainsKey("Referer") &&
             context.HttpContext.Request.Headers["Referer"].First().Contains("rasm.io"))
@@ -94,8 +97,10 @@ public class RequestLimitAttribute : System.Attribute, IActionFilter
                         continue;
                     hh += key + ": " + context.HttpContext.Request.Headers[key].First() + "\n";
                 }
+                // The path is read now: the background task may run after the request has ended.
+                var path = context.HttpContext.Request.Path.Value;
                 Task.Run(() => StaticHelpers.BaleAsync("R: " + ip + " " + visitCount.ToString() + " / " + requestModel.Time.Count.ToString() + "\n" + userAgent + "\n" +
-                        context.HttpContext.Request.Path.Value + "\n" + hh));
+                        path + "\n" + hh));
 
             }
 
@@ -103,13 +108,15 @@ public class RequestLimitAttribute : System.Attribute, IActionFilter
             context.Result = new JsonResult(apiResult) { StatusCode = 400 };
 
         }
-        requestModel.Time.Add(DateTime.Now);
+        lock (requestModel.Time)
+            requestModel.Time.Add(DateTime.Now);
         Tracer.CurrentSpan.AddEvent("RequestLimitAttribute_End");
     }
     
     public static bool IgnoreRequestLimitForIp(string ip)
     {
-        if (string.Compare(ip, "203.0.113.20")== 1 && string.Compare(ip, "203.0.113.29") == -1) {
+        // Strictly between 203.0.113.20 and 203.0.113.29, compared as numbers.
+        if (IPAddress.TryParse(ip, out var address) && address.GetAddressBytes() is [203, 0, 113, > 20 and < 29]) {
             return true;
         }
         return new[] { "203.0.113.196", "203.0.113.82", "203.0.113.1", "203.0.113.190", "203.0.113.191", "203.0.113.10" }.Contains(ip);
@@ -122,17 +129,8 @@ public class RequestLimitAttribute : System.Attribute, IActionFilter
 
     private string GetUserIP(Microsoft.AspNetCore.Http.HttpRequest Request)
     {
-
-        string IPAddress;
-        if (!string.IsNullOrEmpty(Request.Headers["x-forwarded-for"]))
-            return IPAddress = Request.Headers["x-forwarded-for"].FirstOrDefault().Split(',')[0].Trim();
-        else if (!string.IsNullOrEmpty(Request.Headers["X-Real-IP"]))
-            return IPAddress = Request.Headers["X-Real-IP"].FirstOrDefault();
-        else if (!string.IsNullOrEmpty(Request.Headers["ar-real-ip"]))
-            return IPAddress = Request.Headers["ar-real-ip"].FirstOrDefault();
-        else if (!string.IsNullOrEmpty(Request.Headers["X-VALMEDEX-IP"]))
-            return IPAddress = Request.Headers["X-VALMEDEX-IP"].FirstOrDefault();
-
-        return Request.HttpContext.Connection.RemoteIpAddress.ToString();
+        // Forwarded headers count only behind a trusted proxy (AddValmedexClientIp); otherwise the
+        // connection's own address is used, since a client can write any header it likes.
+        return Request.GetTrustedClientIpString();
     }
 }

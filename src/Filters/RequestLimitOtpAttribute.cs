@@ -5,6 +5,7 @@ using Valmedex.Corelib.Abstractions;
 using Valmedex.Corelib.Extensions;
 using Valmedex.Corelib.Helpers;
 using Valmedex.Corelib.Models;
+using Valmedex.Corelib.Security.ClientIp;
 using System.Net;
 
 namespace Valmedex.Corelib.Filters;
@@ -23,7 +24,8 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
 
         var memoryCache = (IMemoryCache)context.HttpContext.RequestServices.GetService(typeof(IMemoryCache));
         RequestModel requestModel;
-        if (!memoryCache.TryGetValue("request" + ip, out requestModel))
+        // OTP attempts have a key of their own, apart from the page visits that [RequestLimit] counts.
+        if (!memoryCache.TryGetValue("requestOtp" + ip, out requestModel))
         {
 
             requestModel = new RequestModel()
@@ -32,7 +34,7 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
                 Time = new List<DateTime>()
             };
             // Save data in cache.
-            memoryCache.Set("request" + ip, requestModel,
+            memoryCache.Set("requestOtp" + ip, requestModel,
                          new MemoryCacheEntryOptions().SetSlidingExpiration(TimeSpan.FromMinutes(30)));
 
         }
@@ -40,13 +42,15 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
         var now = DateTime.Now;
         var whileAgo = now.AddMinutes(-10);
         int visitCount = 0;
-        for (int i = 0; i < requestModel.Time.Count; i++)
-        {
-            if (requestModel.Time[i] > whileAgo)
+        // Requests from one IP share this list, so reads and writes take its lock.
+        lock (requestModel.Time)
+            for (int i = 0; i < requestModel.Time.Count; i++)
             {
-                visitCount++;
+                if (requestModel.Time[i] > whileAgo)
+                {
+                    visitCount++;
+                }
             }
-        }
         if (visitCount > 10 && !ip.StartsWith("5."))
         {
 
@@ -61,8 +65,10 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
                     hh += key + ": " + context.HttpContext.Request.Headers[key].First() + "\n";
                 }
 
+                // The path is read now: the background task may run after the request has ended.
+                var path = context.HttpContext.Request.Path.Value;
                 Task.Run(() => StaticHelpers.BaleAsync("OTP: " + ip + " " + visitCount.ToString() + " / " + requestModel.Time.Count.ToString() + "\n" + userAgent + "\n" +
-                        context.HttpContext.Request.Path.Value + "\n" + hh));
+                        path + "\n" + hh));
 
 
             }
@@ -75,7 +81,8 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
             context.Result = new JsonResult(apiResult) { StatusCode = 200 };
 
         }
-        requestModel.Time.Add(DateTime.Now);
+        lock (requestModel.Time)
+            requestModel.Time.Add(DateTime.Now);
     }
 
     public void OnActionExecuted(ActionExecutedContext context)
@@ -84,18 +91,9 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
     }
     private string GetUserIP(Microsoft.AspNetCore.Http.HttpRequest Request)
     {
-
-        string IPAddress;
-        if (!string.IsNullOrEmpty(Request.Headers["x-forwarded-for"]))
-            return IPAddress = Request.Headers["x-forwarded-for"].FirstOrDefault().Split(',')[0].Trim();
-        else if (!string.IsNullOrEmpty(Request.Headers["X-Real-IP"]))
-            return IPAddress = Request.Headers["X-Real-IP"].FirstOrDefault();
-        else if (!string.IsNullOrEmpty(Request.Headers["ar-real-ip"]))
-            return IPAddress = Request.Headers["ar-real-ip"].FirstOrDefault();
-        else if (!string.IsNullOrEmpty(Request.Headers["X-VALMEDEX-IP"]))
-            return IPAddress = Request.Headers["X-VALMEDEX-IP"].FirstOrDefault();
-
-        return Request.HttpContext.Connection.RemoteIpAddress.ToString();
+        // Forwarded headers count only behind a trusted proxy (AddValmedexClientIp); otherwise the
+        // connection's own address is used, since a client can write any header it likes.
+        return Request.GetTrustedClientIpString();
     }
 
 }

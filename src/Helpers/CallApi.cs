@@ -28,7 +28,7 @@ namespace Valmedex.Corelib.Helpers
 
             // A five-second timeout surfaces as a cancellation exception, which the policy does
             // not retry; the catch below turns it into false.
-            var client = new HttpClient
+            using var client = new HttpClient
             {
                 Timeout = TimeSpan.FromSeconds(5)
             };
@@ -36,7 +36,7 @@ namespace Valmedex.Corelib.Helpers
             client.DefaultRequestHeaders.UserAgent.Add(userAgent);
             try
             {
-                var result = await retryPolicy.ExecuteAsync(async ct =>
+                using var result = await retryPolicy.ExecuteAsync(async ct =>
                    {
 
                        return    await client.GetAsync(url, ct);

@@ -107,7 +107,7 @@ namespace Valmedex.Corelib.Helpers
                    (pi.GetCustomAttribute(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute)) as System.ComponentModel.DataAnnotations.DisplayAttribute)?.Name
                    ?? pi.Name;
               // Numbers go value, text, decimal, "N0": 1234567.8 becomes "1,234,568" under en-US;
-              // text with an exponent, such as 1E+20, fails to parse.
+              // text with an exponent, such as 1E-07, parses too.
               if (IsNumber(pi.PropertyType))
                   dr[displayName] = (pi.GetValue(rec, null)?.ToString().ToDecimal().ToNumeric() ?? (object)pi.GetValue(rec, null)) ?? DBNull.Value;
               else
@@ -189,7 +189,8 @@ namespace Valmedex.Corelib.Helpers
 
         public static decimal ToDecimal(this string value)
         {
-            return Convert.ToDecimal(value);
+            // Exponent forms such as "1E-07", which double and float print, are numbers too.
+            return decimal.Parse(value, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent);
         }
 
         public static string ToNumeric(this decimal value)

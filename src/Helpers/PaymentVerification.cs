@@ -9,7 +9,7 @@ namespace Valmedex.Corelib.Helpers
         public string MerchantID { get; private set; }
         public string RefId { get; private set; }
 
-        public PaymentVerification(long Amount, string RefId)
+        public PaymentVerification(long Amount, string RefId, string MerchantID = null)
         {
             this.Amount = Amount;
             this.MerchantID = MerchantID;

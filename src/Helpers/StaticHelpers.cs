@@ -50,7 +50,7 @@ public static class StaticHelpers
     /// </summary>
     public static async Task<string> N8N(string type, params string[] args)
     {
-        var h = new HttpClient();
+        using var h = new HttpClient();
         var baseUrl = ValmedexLegacyConfig.Current.N8nBaseUrl.TrimEnd('/');
         // Arguments are joined with "&" exactly as given, with no encoding, e.g. ("a=1", "b=2")
         // gives "?a=1&b=2".
@@ -157,9 +157,9 @@ public static class StaticHelpers
     public static string AsiatechOTP(string mobile, string message)
     {
         var options = ValmedexLegacyConfig.Current;
-        var httpClient = new HttpClient();
+        using var httpClient = new HttpClient();
         var url = "https://smsapi.asiatech.ir/api/1/Otp/SendOtp?returnLongId=true&api-version=1";
-        var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url);
+        using var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url);
         httpRequestMessage.Headers.Add("Authorization", ValmedexLegacyConfig.Require(options.AsiatechAuthorizationHeader, nameof(options.AsiatechAuthorizationHeader)));
         // OTP sends use the "OtpAccess" scope, while ordinary messages use "ApiAccess".
         httpRequestMessage.Headers.Add("Scope", "OtpAccess");
@@ -172,7 +172,7 @@ public static class StaticHelpers
         };
         var httpContent = new StringContent(requestBody.ToString(), null, "application/json");
         httpRequestMessage.Content = httpContent;
-        var response = httpClient.Send(httpRequestMessage);
+        using var response = httpClient.Send(httpRequestMessage);
         response.EnsureSuccessStatusCode();
         return response.Content.ReadAsStringAsync().Result;
     }
@@ -184,9 +184,9 @@ public static class StaticHelpers
     public static string SMSToArray(IEnumerable<string> mobile, string message)
     {
         var options = ValmedexLegacyConfig.Current;
-        var httpClient = new HttpClient();
+        using var httpClient = new HttpClient();
         var url = "https://smsapi.asiatech.ir/api/message/send?returnLongId=true&api-version=1";
-        var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url);
+        using var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url);
         httpRequestMessage.Headers.Add("Authorization", ValmedexLegacyConfig.Require(options.AsiatechAuthorizationHeader, nameof(options.AsiatechAuthorizationHeader)));
         httpRequestMessage.Headers.Add("Scope", "ApiAccess");
         var requestBody = new System.Text.Json.Nodes.JsonArray();
@@ -201,7 +201,7 @@ public static class StaticHelpers
         }
         var httpContent = new StringContent(requestBody.ToString(), null, "application/json");
         httpRequestMessage.Content = httpContent;
-        var response = httpClient.Send(httpRequestMessage);
+        using var response = httpClient.Send(httpRequestMessage);
         response.EnsureSuccessStatusCode();
         return response.Content.ReadAsStringAsync().Result;
     }

@@ -18,6 +18,7 @@ public class TempFeatureUsage
     /// it.
     /// </summary>
     private static IDriver? _driver;
+    private static readonly object DriverLock = new();
     public TempFeatureUsage()
     {
         // Once a driver exists, the configuration check is skipped.
@@ -36,10 +37,12 @@ public class TempFeatureUsage
                 "'ValmedexLegacyHelpers:Neo4jPassword' (via AddValmedexLegacyHelpers or the matching environment variables).");
         }
 
-        _driver = GraphDatabase.Driver(
-            options.Neo4jUri,
-            AuthTokens.Basic(options.Neo4jUsername, options.Neo4jPassword)
-        );
+        // Instances constructed at the same time create one driver between them.
+        lock (DriverLock)
+            _driver ??= GraphDatabase.Driver(
+                options.Neo4jUri,
+                AuthTokens.Basic(options.Neo4jUsername, options.Neo4jPassword)
+            );
     }
     /// <summary>
     /// Member names are stored as Feature node names. Renaming a member starts a new Feature node,
@@ -128,6 +131,8 @@ public class TempFeatureUsage
             {
                 await session.ExecuteReadAsync(async tx =>
                 {
+                    // A retried transaction starts over, so records of a failed attempt go.
+                    features.Clear();
                     var result = await tx.RunAsync(
                         GetUsedFeaturesQuery,
                         new { userId = userId }

@@ -25,11 +25,12 @@ namespace Valmedex.Corelib.Helpers
         /// <summary>
         /// Builds yyMMddHHmmss from the local time in the Persian calendar. For example, 1403/05/09
         /// 14:07:03 gives "030509140703", parsed as 30509140703 because the leading zero is
-        /// dropped. Two calls within the same second return the same value.
+        /// dropped. Each call first waits one second, so calls made one after another never share a
+        /// value.
         /// </summary>
         public static long GenerateEmployeeId()
         {
-            Task.Delay(1000);
+            Task.Delay(1000).Wait();
             PersianCalendar persianCalendar = new PersianCalendar();
             var DateTimeNow = DateTime.Now;
             var year = (persianCalendar.GetYear(DateTimeNow) % 100).ToString("00");

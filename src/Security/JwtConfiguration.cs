@@ -42,7 +42,7 @@ public static class JwtConfiguration
 
                         TokenValidationParameters tokenValidationParameters = new()
                         {
-                            ClockSkew = TimeSpan.FromHours(2),
+                            ClockSkew = TimeSpan.Zero,
                             RequireSignedTokens = true,
                             ValidateIssuerSigningKey = true,
                             IssuerSigningKey = new SymmetricSecurityKey(key),
@@ -86,6 +86,13 @@ public static class JwtConfiguration
                             },
                             OnChallenge = context =>
                             {
+                                // An expired token has already been answered by OnAuthenticationFailed.
+                                if (context.Response.HasStarted)
+                                {
+                                    context.HandleResponse();
+                                    return Task.CompletedTask;
+                                }
+
                                 if (context.AuthenticateFailure != null)
                                 {
                                     throw new AppException(ApiResultStatusCode.UnAuthorized, "Unauthorized", statusCode: HttpStatusCode.Unauthorized);

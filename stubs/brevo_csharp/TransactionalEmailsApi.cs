@@ -67,11 +67,14 @@ namespace brevo_csharp.Model
     }
 
     public class SendSmtpEmail(SendSmtpEmailSender? sender = null, List<SendSmtpEmailTo>? to = null,
-        string? htmlContent = null, string? subject = null)
+        string? htmlContent = null, string? textContent = null, string? subject = null)
     {
         [JsonPropertyName("sender")] public SendSmtpEmailSender? Sender { get; set; } = sender;
         [JsonPropertyName("to")] public List<SendSmtpEmailTo>? To { get; set; } = to;
-        [JsonPropertyName("htmlContent")] public string? HtmlContent { get; set; } = htmlContent;
+        [JsonPropertyName("htmlContent"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        public string? HtmlContent { get; set; } = htmlContent;
+        [JsonPropertyName("textContent"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        public string? TextContent { get; set; } = textContent;
         [JsonPropertyName("subject")] public string? Subject { get; set; } = subject;
     }
 }

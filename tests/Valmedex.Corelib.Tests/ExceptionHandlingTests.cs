@@ -207,8 +207,10 @@ public class JwtAuthenticationTests
     [Fact]
     public async Task Valid_token_passes_Authorize_and_an_expired_one_gets_the_json_401()
     {
+        var logs = new ListLoggerProvider();
         await using var app = await TestApp.StartAsync(builder =>
         {
+            builder.Logging.AddProvider(logs);
             builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
             {
                 ["SecuritySettings:Jwt:SecretKey"] = SecretKey,
@@ -242,6 +244,8 @@ public class JwtAuthenticationTests
         var body = JsonDocument.Parse(await expired.Content.ReadAsStringAsync()).RootElement;
         Assert.Equal((int)ApiResultStatusCode.UnAuthorized, body.GetProperty("statusCode").GetInt32());
         Assert.False(body.GetProperty("isSuccess").GetBoolean());
+        Assert.DoesNotContain(logs.Lines, line => line.Contains("response has already started"));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Call(Token(DateTime.UtcNow.AddMinutes(-30)))).StatusCode);
 
         var forged = await Call(Token(DateTime.UtcNow.AddHours(1))[..^4] + "AAAA");
         Assert.Equal(HttpStatusCode.Unauthorized, forged.StatusCode);

@@ -10,6 +10,9 @@ using Valmedex.Corelib.Generators;
 using Valmedex.Corelib.Helpers;
 using Valmedex.Corelib.Models;
 using Valmedex.Corelib.Persistence.Documentation;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
+using Valmedex.Corelib.RateLimit.Configurations;
 using Valmedex.Corelib.RateLimit.Models;
 using Valmedex.Corelib.RateLimit.Services;
 using Valmedex.Corelib.Settings;
@@ -40,7 +43,9 @@ public class IdAndCodeTests
         Assert.Equal(20, code.Distinct().Count());
         Assert.All(code, c => Assert.True(char.IsAsciiLetterOrDigit(c)));
         Assert.Equal(62, UniqueCodeGenerator.Generate(100).Length);
-        Assert.Equal(11, UniqueCodeGenerator.GenerateEmployeeId().ToString().Length);
+        var employeeId = UniqueCodeGenerator.GenerateEmployeeId();
+        Assert.Equal(11, employeeId.ToString().Length);
+        Assert.NotEqual(employeeId, UniqueCodeGenerator.GenerateEmployeeId());
     }
 }
 
@@ -78,6 +83,7 @@ public class TextAndNumberTests
         Assert.Equal("1,234", "1234.00".ToPrice());
         Assert.Equal("1,234.56", "1234.5678".ToPrice());
         Assert.Equal("500-", (-500).ToPrice());
+        Assert.Equal("1", 1.00005m.ToPrice());
         Assert.Equal("0912****567", PhoneExtensions.MaskPhoneNumber("09121234567"));
         Assert.Equal("0912", PhoneExtensions.MaskPhoneNumber("0912"));
         Assert.Equal(EntityViewsCount.FiftyToOneHundred, 50.GetEntityViewsSymbol());
@@ -88,6 +94,7 @@ public class TextAndNumberTests
     public void Enum_helpers_read_display_names_and_resources()
     {
         Assert.Equal("یافت نشد", ApiResultStatusCode.NotFound.ToDisplay());
+        Assert.Equal("NotFound", ApiResultStatusCode.NotFound.ToDisplay(DisplayProperty.Description));
         Assert.Equal(3, ApiResultStatusCode.NotFound.GetValue());
         Assert.Equal("You have reached the request limit for this two minutes.",
             Valmedex.Corelib.RateLimit.ApiResults.GeneralApiResults.TooManyRequests.GetDisplayName());
@@ -148,7 +155,12 @@ public class ExcelAndPagingTests
         Assert.Equal("alpha", sheet.Cell(2, 1).GetString());
         Assert.Equal(1234567m.ToNumeric(), sheet.Cell(2, 2).GetString());
         Assert.Equal("beta", sheet.Cell(3, 1).GetString());
+
+        var tiny = new[] { new Measure(1e-7) }.ListToExcel();
+        Assert.Equal("0", new XLWorkbook(new MemoryStream(tiny)).Worksheet("0").Cell(2, 1).GetString());
     }
+
+    public record Measure(double Value);
 
     [Fact]
     public void PagedList_pages_a_query_and_reports_its_neighbours()
@@ -181,6 +193,20 @@ public class RateLimitKeyTests
         var userKey = new RateLimitKeyGenerator().GenerateKey("user:42", "Search", true, "company");
         Assert.True(RateLimitKeyNaming.IsUserCounterKey(userKey, "42"));
         Assert.False(RateLimitKeyNaming.IsUserCounterKey(userKey, "4"));
+    }
+
+    [Fact]
+    public void Whitelist_wildcards_and_default_anonymous_ip_limits_are_honoured()
+    {
+        var settings = new ApiEndpointRateLimitSettings { Whitelist = new() { Endpoints = ["company/*/contacts"] } };
+        var whitelist = new ApiRateLimitWhitelistService(Options.Create(settings), null!, null!, NullLogger<ApiRateLimitWhitelistService>.Instance);
+        Assert.True(whitelist.IsEndpointWhitelisted("company/42/contacts"));
+        Assert.False(whitelist.IsEndpointWhitelisted("company/42/people"));
+
+        var resolver = new RateLimitConfigurationResolver(Options.Create(settings), whitelist);
+        Assert.False(resolver.HasAnyAnonymousIpLimitEnabled());
+        settings.DefaultEndpoint.IsAnonymousIpLimitEnabled = true;
+        Assert.True(resolver.HasAnyAnonymousIpLimitEnabled());
     }
 }
 

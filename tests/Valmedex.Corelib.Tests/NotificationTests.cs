@@ -1,5 +1,8 @@
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.Options;
@@ -75,6 +78,64 @@ public class NotificationTests
         Assert.Equal("Welcome", mail.Headers["Subject"]);
         Assert.Equal("user@corelib.test", mail.ToAddresses.Single().Address);
         Assert.Contains("Hello there", mail.MessageParts[0].BodyData);
+    }
+
+    [Fact]
+    public async Task Ignored_certificate_errors_relax_only_the_sends_own_TLS_connection()
+    {
+        using var rsa = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=smtp.corelib.test", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        bool? otherConnectionAccepted = null;
+        // A one-message SMTP server that offers STARTTLS with a self-signed certificate.
+        var server = Task.Run(async () =>
+        {
+            using var tcp = await listener.AcceptTcpClientAsync();
+            Stream stream = tcp.GetStream();
+            var reader = new StreamReader(stream);
+            var writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" };
+            var data = new StringBuilder();
+            await writer.WriteLineAsync("220 smtp.corelib.test");
+            for (var line = await reader.ReadLineAsync(); line is not null && line != "QUIT"; line = await reader.ReadLineAsync())
+            {
+                if (line.StartsWith("EHLO"))
+                    await writer.WriteLineAsync(stream is SslStream ? "250 smtp.corelib.test" : "250-smtp.corelib.test\r\n250 STARTTLS");
+                else if (line == "STARTTLS")
+                {
+                    await writer.WriteLineAsync("220 ready");
+                    var tls = new SslStream(stream);
+                    await tls.AuthenticateAsServerAsync(certificate);
+                    (stream, reader, writer) = (tls, new StreamReader(tls), new StreamWriter(tls) { AutoFlush = true, NewLine = "\r\n" });
+                }
+                else if (line == "DATA")
+                {
+                    await writer.WriteLineAsync("354 go on");
+                    for (line = await reader.ReadLineAsync(); line != "."; line = await reader.ReadLineAsync())
+                        data.AppendLine(line);
+                    // What a TLS connection opened elsewhere in the process meets while the send is open.
+                    otherConnectionAccepted = ServicePointManager.ServerCertificateValidationCallback?
+                        .Invoke(this, certificate, null, SslPolicyErrors.RemoteCertificateChainErrors) ?? false;
+                    await writer.WriteLineAsync("250 queued");
+                }
+                else
+                    await writer.WriteLineAsync("250 ok");
+            }
+            await writer.WriteLineAsync("221 bye");
+            return data.ToString();
+        });
+        var settings = Smtp("Smtp", ((IPEndPoint)listener.LocalEndpoint).Port);
+        settings["Notifications:Smtp:EnableSsl"] = "true";
+        settings["Notifications:Smtp:IgnoreCertificateErrors"] = "true";
+        await using var provider = Build(settings);
+
+        var result = await provider.GetRequiredService<IEmailSender>().SendAsync(new EmailMessage("user@corelib.test", "Secure", "Over TLS"));
+
+        Assert.True(result.Succeeded, result.Attempts[0].Error);
+        Assert.Contains("Over TLS", await server.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.False(otherConnectionAccepted);
+        listener.Stop();
     }
 
     [Fact]
@@ -172,6 +233,15 @@ public class NotificationTests
         Assert.Equal("Corelib", transactional.GetProperty("sender").GetProperty("name").GetString());
         Assert.Equal("to@corelib.test", transactional.GetProperty("to")[0].GetProperty("email").GetString());
         Assert.Equal("<b>Ready</b>", transactional.GetProperty("htmlContent").GetString());
+
+        var plain = message with { Body = "line one\nline two", IsHtml = false };
+        await providers.Single(p => p.Name == "SendGrid").SendAsync(plain);
+        Assert.Equal(["text/plain"], JsonDocument.Parse(server.Next().Body).RootElement.GetProperty("content")
+            .EnumerateArray().Select(content => content.GetProperty("type").GetString()));
+        await providers.Single(p => p.Name == "Brevo").SendAsync(plain);
+        var plainBrevo = JsonDocument.Parse(server.Next().Body).RootElement;
+        Assert.Equal("line one\nline two", plainBrevo.GetProperty("textContent").GetString());
+        Assert.False(plainBrevo.TryGetProperty("htmlContent", out _));
     }
 
     [Fact]
@@ -202,6 +272,8 @@ public class NotificationTests
     {
         using var server = new LocalHttpServer(request => request.Body.Contains("broken")
             ? (400, "{\"ok\":false,\"error\":\"bad text\"}", null)
+            : request.Body.Contains("plain") ? (200, "ok", null)
+            : request.Body.Contains("down") ? (502, "Bad Gateway", null)
             : (200, "{\"ok\":true,\"id\":\"post-1\"}", null));
         await using var provider = new ServiceCollection().AddLogging()
             .AddMattermostIntegration(new MattermostSetting { ChannelWebhookUrls = { [MattermostChannel.Crm] = server.BaseUrl + "/hooks/crm" } })
@@ -217,6 +289,8 @@ public class NotificationTests
         Assert.Equal("root-9", JsonDocument.Parse(server.Next().Body).RootElement.GetProperty("root_id").GetString());
         var failure = await Assert.ThrowsAsync<InvalidOperationException>(() => mattermost.SendMessageAsync(MattermostChannel.Crm, "broken"));
         Assert.Contains("bad text", failure.Message);
+        Assert.Null(await mattermost.SendMessageAsync(MattermostChannel.Crm, "plain ack"));
+        Assert.Contains("502", (await Assert.ThrowsAsync<InvalidOperationException>(() => mattermost.SendMessageAsync(MattermostChannel.Crm, "down"))).Message);
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => mattermost.SendMessageAsync(MattermostChannel.AiLog, "x"));
     }
 

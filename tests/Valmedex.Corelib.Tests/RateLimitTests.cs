@@ -10,10 +10,12 @@ using Valmedex.Corelib.Configurations;
 using Valmedex.Corelib.Filters;
 using Valmedex.Corelib.RateLimit.ApiResults;
 using Valmedex.Corelib.RateLimit.Attributes;
+using Valmedex.Corelib.RateLimit.Contracts;
 using Valmedex.Corelib.RateLimit.Exceptions;
 using Valmedex.Corelib.RateLimit.Extensions;
 using Valmedex.Corelib.RateLimit.Models;
 using Valmedex.Corelib.RateLimit.Services;
+using Valmedex.Corelib.Security.Extensions;
 using Valmedex.Corelib.Settings;
 using Valmedex.Corelib.Utilities;
 
@@ -88,6 +90,7 @@ public sealed class RateLimitTests : IAsyncLifetime
         ["ApiEndpointRateLimitSettings:Whitelist:UserAgents:0"] = "trustedbot",
         ["ApiEndpointRateLimitSettings:Whitelist:DnsVerification:Enabled"] = "true",
         ["ApiEndpointRateLimitSettings:Whitelist:DnsVerification:UserAgentDnsMapping:trustedbot"] = "localhost",
+        ["SecuritySettings:ClientIp:TrustedProxies:0"] = "127.0.0.1",
         ["Redis:ConnectionString"] = "127.0.0.1:6379",
         ["Redis:InstanceName"] = "corelib-tests:"
     };
@@ -100,8 +103,12 @@ public sealed class RateLimitTests : IAsyncLifetime
             builder.Services.AddAuthentication("Test").AddScheme<AuthenticationSchemeOptions, HeaderAuthenticationHandler>("Test", null);
             builder.Services.AddCustomRedis(builder.Configuration.GetSection("Redis").Get<RedisSettings>()!);
             builder.Services.AddRateLimiting(builder.Configuration);
+            builder.Services.AddValmedexClientIp(builder.Configuration);
         }, app =>
         {
+            // Every request arrives through the trusted proxy on 127.0.0.1, which names the client
+            // in X-Forwarded-For after whatever the client wrote there itself.
+            app.Use((context, next) => { context.Connection.RemoteIpAddress = IPAddress.Loopback; return next(context); });
             app.UseAuthentication();
             app.MapControllers();
         });
@@ -126,7 +133,7 @@ public sealed class RateLimitTests : IAsyncLifetime
         string? user = null, string? package = null, string? userAgent = null)
     {
         var request = new HttpRequestMessage(HttpMethod.Get, path);
-        if (ip is not null) request.Headers.Add("X-Real-IP", ip);
+        if (ip is not null) request.Headers.Add("X-Forwarded-For", ip);
         if (fingerprint is not null) request.Headers.Add("Fingerprint", fingerprint);
         if (user is not null) request.Headers.Add("X-Test-User", user);
         if (package is not null) request.Headers.Add("X-Test-Package", package);
@@ -204,6 +211,19 @@ public sealed class RateLimitTests : IAsyncLifetime
         Assert.Equal(HttpStatusCode.TooManyRequests, (await GetAsync("/rl/tiered", "127.0.0.1", fingerprint, userAgent: "OtherBot/2.0")).StatusCode);
     }
 
+    [Fact]
+    public async Task Gift_check_reads_the_gift_limit_that_the_increment_counts_under()
+    {
+        var service = _app.Services.GetRequiredService<IApiEndpointRateLimitService>();
+        var client = $"user:{_run}";
+        var context = new RateLimitContext { Controller = "ratelimited", IsGift = true };
+        for (var i = 0; i < 3; i++)
+            await service.IncrementRequestCountAsync(context, client, "Tiered", true);
+
+        Assert.True(await service.IsRateLimitExceededAsync(client, "Tiered", true, "ratelimited"));
+        Assert.False(await service.IsRateLimitExceededAsync(client, "Tiered", true, "ratelimited", isGift: true));
+    }
+
     private long Count(RateLimitScope scope, string identity) =>
         (long?)_redis.GetDatabase().StringGet(RateLimitKeyNaming.BuildAnonymousScopeKey(scope, identity, "Dual", "ratelimited")) ?? 0;
 
@@ -230,6 +250,7 @@ public sealed class RateLimitTests : IAsyncLifetime
         Assert.Equal(HttpStatusCode.TooManyRequests, (await GetAsync("/rl/dual", ip)).StatusCode);
         Assert.Equal(1, Count(RateLimitScope.NoFingerprint, ip));
         Assert.Equal(4, Count(RateLimitScope.Ip, ip));
+        Assert.Equal(HttpStatusCode.TooManyRequests, (await GetAsync("/rl/dual", $"198.51.100.77, {ip}", Fingerprint("dual-3"))).StatusCode);
     }
 
     [Fact]
@@ -254,14 +275,16 @@ public sealed class RateLimitTests : IAsyncLifetime
     [Fact]
     public async Task RequestLimit_and_RequestLimitOtp_answer_their_messages_past_their_counts()
     {
+        // The client writes a fresh address of its own in front of the one the proxy appends.
         for (var i = 0; i < 20; i++)
-            Assert.Equal(HttpStatusCode.OK, (await GetAsync("/rl/page", "127.0.0.1")).StatusCode);
-        var page = await GetAsync("/rl/page", "127.0.0.1");
+            Assert.Equal(HttpStatusCode.OK, (await GetAsync("/rl/page", $"198.51.100.{i}, {Ip(4)}")).StatusCode);
+        var page = await GetAsync("/rl/page", Ip(4));
         Assert.Equal(HttpStatusCode.BadRequest, page.StatusCode);
         Assert.StartsWith("تعداد صفحات بازدید شده شما زیاد بوده", Message(await page.Content.ReadAsStringAsync()));
 
+        // Page visits do not count against the OTP attempts.
         for (var i = 0; i < 11; i++)
-            Assert.Contains("ok", await (await GetAsync("/rl/otp", Ip(4))).Content.ReadAsStringAsync());
+            Assert.Contains("ok", await (await GetAsync("/rl/otp", $"198.51.100.{i}, {Ip(4)}")).Content.ReadAsStringAsync());
         var otp = await GetAsync("/rl/otp", Ip(4));
         Assert.Equal(HttpStatusCode.OK, otp.StatusCode);
         Assert.StartsWith("به دلیل تلاش‌های بیش از حد", Message(await otp.Content.ReadAsStringAsync()));

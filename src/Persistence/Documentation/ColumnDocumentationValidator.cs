@@ -68,6 +68,13 @@ public static class ColumnDocumentationValidator
                     continue;
                 }
 
+                // An inherited property is checked with the base type whose table maps it, so one
+                // column is reported once.
+                if (property.DeclaringType != entityType && entityType.BaseType?.GetTableName() is not null)
+                {
+                    continue;
+                }
+
                 var columnName = property.GetColumnName();
                 var comment = property.GetComment();
 

@@ -21,6 +21,7 @@ using System.Text;
 using System.Text.Json;
 using System.Diagnostics;
 using Valmedex.Corelib.RateLimit.Services;
+using Valmedex.Corelib.Security.ClientIp;
 
 namespace Valmedex.Corelib.RateLimit.Attributes
 {
@@ -476,7 +477,7 @@ namespace Valmedex.Corelib.RateLimit.Attributes
                 Package = package,
                 IsGiftEligible = isGiftEligible,
                 IsGift = isGift,
-                IpAddress = httpContext.Request.GetIpAddressString(),
+                IpAddress = httpContext.Request.GetTrustedClientIpString(),
                 CanonicalIpAddress = RateLimitIpNormalizer.Normalize(httpContext.Request),
                 UserAgent = httpContext.Request.Headers.UserAgent.ToString(),
                 RequestTime = DateTime.UtcNow,
@@ -510,7 +511,8 @@ namespace Valmedex.Corelib.RateLimit.Attributes
 
             // Last-resort fallback: bucket by IP so anonymous, finger-print-less callers still share a key
             // (and get rate-limited) instead of all mapping to "unknown" and bypassing throttling.
-            var ipAddress = context.Request.GetIpAddressString();
+            // Forwarded headers count only behind a trusted proxy, so a client cannot pick its bucket.
+            var ipAddress = context.Request.GetTrustedClientIpString();
             return $"ip:{ipAddress}";
         }
 

@@ -9,10 +9,10 @@ namespace Valmedex.Corelib.RateLimit.Contracts;
 public interface IApiEndpointRateLimitService
 {
     /// <summary>
-    /// The group parameter comes after cancellationToken, so passing it by name keeps the call
-    /// clear.
+    /// The group and isGift parameters come after cancellationToken, so passing them by name keeps
+    /// the call clear. isGift must match the context.IsGift that the increment reads.
     /// </summary>
-    Task<bool> IsRateLimitExceededAsync(string clientIdentifier, string endpoint, bool isAuthenticated, string controller, PackageEnum? package = null, CancellationToken cancellationToken = default, string? group = null);
+    Task<bool> IsRateLimitExceededAsync(string clientIdentifier, string endpoint, bool isAuthenticated, string controller, PackageEnum? package = null, CancellationToken cancellationToken = default, string? group = null, bool isGift = false);
 
     Task IncrementRequestCountAsync(RateLimitContext context, string clientIdentifier, string endpoint, bool isAuthenticated, PackageEnum? package = null, CancellationToken cancellationToken = default);
 }

@@ -38,7 +38,8 @@ public class ApiEndpointRateLimitService : IApiEndpointRateLimitService
         string controller,
         PackageEnum? package = null,
         CancellationToken cancellationToken = default,
-        string? group = null)
+        string? group = null,
+        bool isGift = false)
     {
         // A blank identifier or endpoint throws instead of being treated as not limited.
         ArgumentException.ThrowIfNullOrWhiteSpace(clientIdentifier);
@@ -52,9 +53,9 @@ public class ApiEndpointRateLimitService : IApiEndpointRateLimitService
 
         // Get configuration for the endpoint
         bool isFingerprint = isAuthenticated || IsFingerprintClientIdentifier(clientIdentifier);
-        // The gift flag is always false here, while the increment path passes context.IsGift. The
-        // check and the increment can therefore resolve different configurations.
-        var configuration = _configurationResolver.GetConfiguration(endpoint, isAuthenticated, controller, package, isFingerprint, false, group);
+        // The caller passes the same gift flag that the increment reads from context.IsGift, so the
+        // check and the increment resolve the same configuration.
+        var configuration = _configurationResolver.GetConfiguration(endpoint, isAuthenticated, controller, package, isFingerprint, isGift, group);
         
         // Generate cache key
         string key = _keyGenerator.GenerateKey(clientIdentifier, endpoint, isAuthenticated, controller, package, group);

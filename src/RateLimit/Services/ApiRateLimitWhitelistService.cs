@@ -4,9 +4,11 @@ using Microsoft.Extensions.Options;
 using Valmedex.Corelib.Extensions;
 using Valmedex.Corelib.RateLimit.Configurations;
 using Valmedex.Corelib.RateLimit.Contracts;
+using Valmedex.Corelib.Security.ClientIp;
 using System;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -109,8 +111,9 @@ namespace Valmedex.Corelib.RateLimit.Services
                 // Wildcard matching
                 if (normalizedWhitelistEndpoint.Contains("*"))
                 {
-                    var pattern = normalizedWhitelistEndpoint.Replace("*", "");
-                    return normalizedEndpoint.Contains(pattern);
+                    // Each '*' stands for any run of characters, wherever it sits in the entry.
+                    var pattern = Regex.Escape(normalizedWhitelistEndpoint).Replace("\\*", ".*");
+                    return Regex.IsMatch(normalizedEndpoint, pattern);
                 }
                 
                 return false;
@@ -157,7 +160,7 @@ namespace Valmedex.Corelib.RateLimit.Services
             {
                 // The address comes from the ambient HTTP context. Outside a request HttpContext
                 // is null, so verification then always fails.
-                var ipAddress = _httpContextAccessor.HttpContext?.Request?.GetIpAddressString();
+                var ipAddress = _httpContextAccessor.HttpContext?.Request?.GetTrustedClientIpString();
 
                 // An address that could not be resolved cannot be verified, so it is never accepted.
                 if (!IsUsableAddress(ipAddress))

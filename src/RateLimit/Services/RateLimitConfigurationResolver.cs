@@ -129,10 +129,14 @@ public class RateLimitConfigurationResolver : IRateLimitConfigurationResolver, I
 
     /// <summary>
     /// Determines whether any configured policy gates the anonymous IP limit. Boot-time validation uses
-    /// it to decide if the shared-IP limiter must be registered even with no base IP policy.
+    /// it to decide if the shared-IP limiter must be registered even with no base IP policy. The
+    /// default, default-read and default-write configurations count too, since unmatched endpoints
+    /// fall back to them.
     /// </summary>
     public bool HasAnyAnonymousIpLimitEnabled()
-        => _settings.Endpoints.Values.Any(endpoint => endpoint.IsAnonymousIpLimitEnabled);
+        => _settings.Endpoints.Values
+            .Append(_settings.DefaultEndpoint).Append(_settings.DefaultReadEndpoint).Append(_settings.DefaultWriteEndpoint)
+            .Any(endpoint => endpoint?.IsAnonymousIpLimitEnabled == true);
 
     /// <summary>
     /// Resolves the static anonymous policy (both limits + window) for the named policy. See the

@@ -1,6 +1,6 @@
 using System.Net;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Primitives;
+using Valmedex.Corelib.Security.ClientIp;
 
 namespace Valmedex.Corelib.RateLimit.Services;
 
@@ -17,54 +17,22 @@ public static class RateLimitIpNormalizer
     /// </summary>
     public const string UnknownIpBucket = "unknown";
 
-    /// <summary>
-    /// Forwarded headers checked for the client address, in priority order. The standard
-    /// <c>Forwarded</c> header (RFC 7239, <c>for=192.0.2.1</c>) is not parsed.
-    /// </summary>
-    private static readonly string[] ForwardedHeaders =
-    [
-        "front-forwarded-for",
-        "x-forwarded-for",
-        "X-Real-IP",
-        "ar-real-ip",
-        "X-VALMEDEX-IP"
-    ];
-
     public static string Normalize(HttpRequest? request)
     {
         if (request is null)
             return UnknownIpBucket;
 
-        // First forwarded header wins in priority order. An absent, empty, or
-        // unparsable value falls through to the next header and finally the socket peer.
-        foreach (var header in ForwardedHeaders)
-        {
-            if (!request.Headers.TryGetValue(header, out var values))
-                continue;
-
-            var normalized = NormalizeAddress(TakeFirstChainEntry(values.FirstOrDefault()));
-            if (normalized is not null)
-                return normalized;
-        }
-
-        var remoteIp = request.HttpContext?.Connection?.RemoteIpAddress;
+        // The client address comes from the trusted-proxy resolver (AddValmedexClientIp):
+        // forwarded headers count only when the connection comes from a trusted proxy, since any
+        // other client can write a fresh address into them on every request.
+        var remoteIp = request.HttpContext is null ? null : request.GetTrustedClientIp().Address;
         return remoteIp is not null ? Canonicalize(remoteIp) : UnknownIpBucket;
-    }
-
-    /// <summary>Uses only the first entry of a comma-joined <c>X-Forwarded-For</c> chain.</summary>
-    private static string? TakeFirstChainEntry(string? headerValue)
-    {
-        if (string.IsNullOrWhiteSpace(headerValue))
-            return null;
-
-        var comma = headerValue.IndexOf(',');
-        return comma < 0 ? headerValue : headerValue[..comma];
     }
 
     /// <summary>
     /// Parses one address and returns its canonical form, or <see langword="null"/> when
-    /// the value is missing or is not an address at all — which lets the caller fall
-    /// through to the next header candidate instead of collapsing to a shared bucket.
+    /// the value is missing or is not an address at all — which lets a caller fall
+    /// through to another candidate instead of collapsing to a shared bucket.
     /// </summary>
     public static string? NormalizeAddress(string? candidate)
     {

@@ -169,12 +169,15 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
 
     /// <summary>
     /// True when appsettings declares the <c>IsAnonymousIpLimitEnabled</c> opt-in
-    /// on any endpoint. Only consulted when no capability resolver is registered at all.
+    /// on any endpoint or default configuration. Only consulted when no capability resolver is
+    /// registered at all.
     /// </summary>
     private bool HasAnyAnonymousIpLimitInSettings()
     {
         return _settings != null
-            && _settings.Endpoints.Values.Any(endpoint => endpoint.IsAnonymousIpLimitEnabled);
+            && _settings.Endpoints.Values
+                .Append(_settings.DefaultEndpoint).Append(_settings.DefaultReadEndpoint).Append(_settings.DefaultWriteEndpoint)
+                .Any(endpoint => endpoint?.IsAnonymousIpLimitEnabled == true);
     }
 
     /// <summary>

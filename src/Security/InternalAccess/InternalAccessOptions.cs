@@ -17,5 +17,5 @@ public sealed class InternalAccessOptions
     /// ヘッダーが付いていれば理由を問わず許可する旧方式を残すか。
     /// <see cref="SharedSecret"/> が送られている間はこれを外しても遮断されない。
     /// </summary>
-    public bool AllowLegacyHeaderPresence { get; set; } = true;
+    public bool AllowLegacyHeaderPresence { get; set; }
 }

@@ -39,7 +39,7 @@ namespace Valmedex.Corelib.Shared.ArvanVod.Services
             request.Headers.Add("tus-resumable", "1.0.0");
 
 
-            var response = await client.SendAsync(request);
+            using var response = await client.SendAsync(request);
 
 
             response.EnsureSuccessStatusCode();

@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -135,9 +136,18 @@ public class MattermostService
         using var response = await httpClient.PostAsJsonAsync(webhookUrl, payload, cancellationToken);
 
         // The body is read before the status check so that a failure message can carry the
-        // server's error text. A body that is not JSON throws here instead of giving the status
-        // exception.
-        var result = await response.Content.ReadFromJsonAsync<MessengerWebhookResponse>(cancellationToken);
+        // server's error text.
+        var body = await response.Content.ReadAsStringAsync(cancellationToken);
+        MessengerWebhookResponse? result = null;
+        try
+        {
+            result = JsonSerializer.Deserialize<MessengerWebhookResponse>(body, JsonSerializerOptions.Web);
+        }
+        catch (JsonException)
+        {
+            // An empty or plain-text body (a webhook may answer a bare "ok") carries no fields,
+            // and the status decides alone.
+        }
 
         // A non-success status throws instead of returning null. A null return means only that a
         // successful reply had no id.

@@ -36,10 +36,8 @@ public class CompanyAccessService : ICompanyAccessService
     /// </summary>
     public async Task<bool> HasAccess(long userId, long companyId, CancellationToken cancellationToken)
     {
-        // The cancellation token is not passed to AnyAsync here, so this query cannot be cancelled
-        // the way the list query can.
         return await _verificationDbContext.Verifications
             .Include(x => x.VerificationMembers)
-            .AnyAsync(x => x.CompanyId == companyId && x.VerificationMembers.Any(vm => vm.UserId == userId));
+            .AnyAsync(x => x.CompanyId == companyId && x.VerificationMembers.Any(vm => vm.UserId == userId), cancellationToken);
     }
 }

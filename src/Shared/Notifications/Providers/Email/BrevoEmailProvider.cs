@@ -40,7 +40,8 @@ public sealed class BrevoEmailProvider : IEmailProvider
         var emailBody = new to_model.SendSmtpEmail(
             sender,
             toList,
-            htmlContent: message.Body,
+            htmlContent: message.IsHtml ? message.Body : null,
+            textContent: message.IsHtml ? null : message.Body,
             subject: message.Subject
         );
         await client.SendTransacEmailAsync(emailBody);

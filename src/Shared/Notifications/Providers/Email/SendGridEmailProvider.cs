@@ -28,7 +28,7 @@ public sealed class SendGridEmailProvider : IEmailProvider
         var toAddress = new EmailAddress(message.ToEmail, message.ToName);
 
         var plainTextContent = message.IsHtml ? null : message.Body;
-        var htmlContent = message.IsHtml ? message.Body : message.Body;
+        var htmlContent = message.IsHtml ? message.Body : null;
 
         var sendGridMessage = MailHelper.CreateSingleEmail(
             fromAddress,

@@ -14,7 +14,7 @@ namespace Valmedex.Corelib.Shared.Notifications.Providers.Email;
 ///  - Certificate validation can be relaxed per provider via
 ///    <see cref="SmtpTransportSettings.IgnoreCertificateErrors"/>; the relaxation is applied
 ///    through <see cref="ServicePointManager.ServerCertificateValidationCallback"/> only for
-///    the duration of the send.
+///    the duration of the send, and only to connections made by that send.
 /// </summary>
 internal static class SmtpMailSender
 {
@@ -23,6 +23,12 @@ internal static class SmtpMailSender
     /// sends can never observe one another's (re)configured callback mid-flight.
     /// </summary>
     private static readonly SemaphoreSlim CertificateOverrideGate = new(1, 1);
+
+    /// <summary>
+    /// Set only inside the send's own async flow, so the relaxed callback accepts that send's
+    /// connections and leaves every other TLS connection in the process to normal validation.
+    /// </summary>
+    private static readonly AsyncLocal<bool> IgnoreCertificateErrorsInThisFlow = new();
 
     /// <summary>
     /// Sends <paramref name="message"/> over SMTP, retrying transient failures.
@@ -126,8 +132,6 @@ internal static class SmtpMailSender
             SmtpException smtp => smtp.StatusCode
                 is SmtpStatusCode.GeneralFailure
                 or SmtpStatusCode.ServiceNotAvailable
-                or SmtpStatusCode.MailboxUnavailable
-                or SmtpStatusCode.TransactionFailed
                 or SmtpStatusCode.MailboxBusy or SmtpStatusCode.LocalErrorInProcessing or SmtpStatusCode.InsufficientStorage,
             _ => false
         };
@@ -135,8 +139,9 @@ internal static class SmtpMailSender
 
     /// <summary>
     /// Runs <paramref name="send"/> with the global certificate-validation callback
-    /// temporarily replaced by an accept-all callback, restoring the previous callback
-    /// afterwards under a process-wide lock.
+    /// temporarily replaced by one that accepts every certificate within the send's own
+    /// async flow and hands other connections to the previous callback, restoring the
+    /// previous callback afterwards under a process-wide lock.
     ///
     /// Use only where a provider legitimately presents a mismatched or self-signed
     /// certificate that cannot be rotated. The override is active for the full
@@ -150,7 +155,10 @@ internal static class SmtpMailSender
         try
         {
             var originalCallback = ServicePointManager.ServerCertificateValidationCallback;
-            ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertificates;
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+                IgnoreCertificateErrorsInThisFlow.Value
+                || (originalCallback?.Invoke(sender, certificate, chain, errors) ?? errors == SslPolicyErrors.None);
+            IgnoreCertificateErrorsInThisFlow.Value = true;
             try
             {
                 await send().ConfigureAwait(false);
@@ -165,10 +173,4 @@ internal static class SmtpMailSender
             CertificateOverrideGate.Release();
         }
     }
-
-    private static bool AcceptAllCertificates(
-        object? sender,
-        X509Certificate? certificate,
-        X509Chain? chain,
-        SslPolicyErrors sslPolicyErrors) => true;
 }
