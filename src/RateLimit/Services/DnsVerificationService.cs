@@ -154,9 +154,9 @@ namespace Valmedex.Corelib.RateLimit.Services
 
             try
             {
-                // This overload takes no cancellation token, so the timeout cannot interrupt the
-                // reverse lookup itself.
-                var hostEntry = await Dns.GetHostEntryAsync(parsedAddress);
+                // This overload takes no cancellation token, so the wait for it is what the timeout
+                // cuts short.
+                var hostEntry = await Dns.GetHostEntryAsync(parsedAddress).WaitAsync(cancellationToken);
                 // The name is lowercased so the domain suffix checks below ignore case.
                 return hostEntry.HostName?.ToLowerInvariant();
             }
