@@ -237,7 +237,7 @@ public class CustomEfLoggerConfiguration : ILoggerProvider
                          double.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _) ||
                          float.TryParse(valueString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _))
                 {
-                    valueSqlRepresentation = valueString.Replace(",", ".");
+                    valueSqlRepresentation = valueString;
                 }
                 else if (bool.TryParse(valueString, out bool boolVal))
                 {

@@ -37,4 +37,12 @@ public class ApiEndpointRateLimitSettings
     public Dictionary<string, ApiEndpointConfig> Endpoints { get; set; } = new();
 
     public ApiRateLimitWhitelistSettings? Whitelist { get; set; }
+
+    /// <summary>
+    /// True when a named endpoint, or the default, default-read or default-write configuration that
+    /// unmatched endpoints fall back to, opts into the anonymous IP limit.
+    /// </summary>
+    public bool HasAnyAnonymousIpLimitEnabled() =>
+        Endpoints.Values.Append(DefaultEndpoint).Append(DefaultReadEndpoint).Append(DefaultWriteEndpoint)
+            .Any(endpoint => endpoint?.IsAnonymousIpLimitEnabled == true);
 }

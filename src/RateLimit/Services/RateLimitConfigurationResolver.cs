@@ -134,9 +134,7 @@ public class RateLimitConfigurationResolver : IRateLimitConfigurationResolver, I
     /// fall back to them.
     /// </summary>
     public bool HasAnyAnonymousIpLimitEnabled()
-        => _settings.Endpoints.Values
-            .Append(_settings.DefaultEndpoint).Append(_settings.DefaultReadEndpoint).Append(_settings.DefaultWriteEndpoint)
-            .Any(endpoint => endpoint?.IsAnonymousIpLimitEnabled == true);
+        => _settings.HasAnyAnonymousIpLimitEnabled();
 
     /// <summary>
     /// Resolves the static anonymous policy (both limits + window) for the named policy. See the

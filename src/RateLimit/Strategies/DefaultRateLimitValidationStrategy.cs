@@ -174,10 +174,7 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
     /// </summary>
     private bool HasAnyAnonymousIpLimitInSettings()
     {
-        return _settings != null
-            && _settings.Endpoints.Values
-                .Append(_settings.DefaultEndpoint).Append(_settings.DefaultReadEndpoint).Append(_settings.DefaultWriteEndpoint)
-                .Any(endpoint => endpoint?.IsAnonymousIpLimitEnabled == true);
+        return _settings != null && _settings.HasAnyAnonymousIpLimitEnabled();
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Mail;
 using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 using Valmedex.Corelib.Shared.Notifications.Models;
 
 namespace Valmedex.Corelib.Shared.Notifications.Providers.Email;
