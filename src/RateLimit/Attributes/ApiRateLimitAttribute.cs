@@ -111,8 +111,7 @@ namespace Valmedex.Corelib.RateLimit.Attributes
         {
             // The logger is null when no ILoggerFactory is registered, which is why every log call
             // is null-conditional.
-            var logger = httpContext.RequestServices.GetService<ILoggerFactory>()?.CreateLogger<ApiRateLimitAttribute>();
-            return logger;
+            return httpContext.RequestServices.GetService<ILoggerFactory>()?.CreateLogger<ApiRateLimitAttribute>();
         }
 
         /// <summary>
@@ -451,7 +450,6 @@ namespace Valmedex.Corelib.RateLimit.Attributes
             // A fingerprint is used only when this check passes. HasFingerprint just mirrors that
             // result, and an invalid fingerprint is stored as null rather than as its raw value.
             var isFingerprintValid = MD5HashUtils.IsMD5SuffixValid(fingerprint, 5);
-            var hasFingerprint = isFingerprintValid;
             var clientIdentifier = GetClientIdentifier(httpContext, fingerprint, isFingerprintValid);
 
             // Get package information from claims
@@ -470,7 +468,7 @@ namespace Valmedex.Corelib.RateLimit.Attributes
             return new RateLimitContext
             {
                 ClientIdentifier = clientIdentifier,
-                HasFingerprint = hasFingerprint,
+                HasFingerprint = isFingerprintValid,
                 Fingerprint = isFingerprintValid ? fingerprint : null,
                 Endpoint = endpoint,
                 IsAuthenticated = isAuthenticated,
@@ -586,7 +584,7 @@ namespace Valmedex.Corelib.RateLimit.Attributes
             // 429 is set explicitly. Otherwise JsonResult would leave the status code unset.
             return new JsonResult(response)
             {
-                StatusCode = 429 // Too Many Requests
+                StatusCode = StatusCodes.Status429TooManyRequests
             };
         }
 

@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Options;
+using Valmedex.Corelib.RateLimit.Services;
 
 namespace Valmedex.Corelib.RateLimit.Configurations;
 
@@ -53,7 +54,7 @@ public sealed class AnonymousRateLimitSettingsValidator : IValidateOptions<ApiEn
                     + $"A ceiling cannot be negative.");
             }
             else if (endpoint.AnonymousIpRequestsPerWindowSize is null
-                && (long)endpoint.Unauthenticated.RequestsPerWindowSize * 3 > int.MaxValue)
+                && (long)endpoint.Unauthenticated.RequestsPerWindowSize * RateLimitConfigurationResolver.AnonymousIpFallbackMultiplier > int.MaxValue)
             {
                 failures.Add(
                     $"'{endpointName}': the anonymous IP fallback overflows ({endpoint.Unauthenticated.RequestsPerWindowSize} × "

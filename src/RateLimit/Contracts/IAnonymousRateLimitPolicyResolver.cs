@@ -10,7 +10,7 @@ public interface IAnonymousRateLimitPolicyResolver
         /// <summary>
         /// group defaults to null, so callers may resolve by endpoint and controller alone.
         /// </summary>
-        Valmedex.Corelib.RateLimit.Models.AnonymousRateLimitPolicy ResolveAnonymousPolicy(string endpoint, string controller, string? group = null);
+        AnonymousRateLimitPolicy ResolveAnonymousPolicy(string endpoint, string controller, string? group = null);
 
         bool HasAnyAnonymousIpLimitEnabled();
         

@@ -299,13 +299,11 @@ public class RateLimitConfigurationResolver : IRateLimitConfigurationResolver, I
 
     private RateLimitConfiguration GetConfigurationForUnauthenticatedWithoutFingerprint(ApiEndpointConfig endpointConfig)
     {
-        var config = new RateLimitConfiguration
+        return new RateLimitConfiguration
         {
             RequestLimit = ResolveNoFingerprintRequestLimit(),
             TimeWindow = TimeSpan.FromMinutes(endpointConfig.Unauthenticated.WindowSizeMinutes)
         };
-
-        return config;
     }
 
     private int ResolveNoFingerprintRequestLimit()

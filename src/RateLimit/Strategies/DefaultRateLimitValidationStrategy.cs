@@ -1,3 +1,4 @@
+using Valmedex.Corelib.Enums;
 using Valmedex.Corelib.Extensions;
 using Valmedex.Corelib.RateLimit.ApiResults;
 using Valmedex.Corelib.RateLimit.Configurations;
@@ -5,6 +6,7 @@ using Valmedex.Corelib.RateLimit.Contracts;
 using Valmedex.Corelib.RateLimit.Diagnostics;
 using Valmedex.Corelib.RateLimit.Exceptions;
 using Valmedex.Corelib.RateLimit.Models;
+using Microsoft.Extensions.Options;
 using System.Text;
 
 namespace Valmedex.Corelib.RateLimit.Strategies;
@@ -34,7 +36,7 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
         IRedisRateLimitStore rateLimitStore,
         IRateLimitKeyGenerator keyGenerator,
         IRateLimitConfigurationResolver configurationResolver,
-        Microsoft.Extensions.Options.IOptions<ApiEndpointRateLimitSettings>? settings)
+        IOptions<ApiEndpointRateLimitSettings>? settings)
     {
         ArgumentNullException.ThrowIfNull(rateLimitStore);
         ArgumentNullException.ThrowIfNull(keyGenerator);
@@ -243,10 +245,10 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
         
         // The retry time in the message comes from the store's RetryAfter when present, otherwise
         // from the full window.
-        var (errorMsg, errorMsgEn, errorExMsg, actionType) = GetRateLimitMessages(context, primary.RequestLimit, policy.TimeWindow, acquisition.RetryAfter);
+        var (reason, solution, action, actionType) = GetRateLimitMessages(context, primary.RequestLimit, policy.TimeWindow, acquisition.RetryAfter);
 
         RateLimitResult result = RateLimitResult.Deny("RATE_LIMIT_EXCEEDED", errorMessage,
-            primary.CurrentRequests, acquisition.RetryAfter, errorMsg, errorMsgEn, errorExMsg, actionType);
+            primary.CurrentRequests, acquisition.RetryAfter, reason, solution, action, actionType);
         result.Disposition = RateLimitDisposition.DualConsumed;
         result.PolicyKey = policy.PolicyKey;
         result.Scopes = acquisition.Scopes;
@@ -300,7 +302,7 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
                 {
                     errorMessage = ApiResultMessages.RateLimit_DenialAnonymous + "\n" + statusCode;
                 }
-                else if (!context.Package.HasValue || (int)context.Package.Value < 11)
+                else if (!context.Package.HasValue || context.Package.Value < PackageEnum.Person)
                 {
                     errorMessage = ApiResultMessages.RateLimit_DenialSubscriptionRequired + "\n" + statusCode;
                 }
@@ -312,13 +314,13 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
             
             string safeErrorMessage = EnsureUtf8Encoding(errorMessage);
 
-            var (errorMsg, errorMsgEn, errorExMsg, actionType) = GetRateLimitMessages(
+            var (reason, solution, action, actionType) = GetRateLimitMessages(
                 context,
                 configuration.RequestLimit,
                 configuration.TimeWindow);
 
             return RateLimitResult.Deny("RATE_LIMIT_EXCEEDED", safeErrorMessage,
-                currentCount, configuration.TimeWindow, errorMsg, errorMsgEn, errorExMsg, actionType);
+                currentCount, configuration.TimeWindow, reason, solution, action, actionType);
         }
 
         // The remaining count already accounts for the request being admitted. For example, a
@@ -369,53 +371,49 @@ public class DefaultRateLimitValidationStrategy : IRateLimitValidationStrategy
         return Encoding.UTF8.GetString(bytes);
     }
 
-    private (string errorMsg, string errorMsgEn, string errorExMsg, RateLimitActionType actionType) GetRateLimitMessages(RateLimitContext context, int requestLimit, TimeSpan timeWindow, TimeSpan? retryAfter = null)
+    private (string reason, string solution, string action, RateLimitActionType actionType) GetRateLimitMessages(RateLimitContext context, int requestLimit, TimeSpan timeWindow, TimeSpan? retryAfter = null)
     {
         string timeWindowPersian = FormatTimeWindowPersian(timeWindow);
         string retryMessageTime = FormatTimeWindowPersian(retryAfter ?? timeWindow);
         
-        StringBuilder errorMsg = new StringBuilder();
-        errorMsg.Append("سقف مجاز ");
-        errorMsg.Append(requestLimit);
-        errorMsg.Append(" درخواست شما برای ");
-        errorMsg.Append(timeWindowPersian);
-        errorMsg.Append(" تکمیل شده است.");
-        string finalErrorMsg = errorMsg.ToString();
+        StringBuilder reason = new StringBuilder();
+        reason.Append("سقف مجاز ");
+        reason.Append(requestLimit);
+        reason.Append(" درخواست شما برای ");
+        reason.Append(timeWindowPersian);
+        reason.Append(" تکمیل شده است.");
         
-        string errorExMsg;
-        string errorMsgEn;
+        string offer;
+        string action;
         RateLimitActionType actionType;
 
         // Anonymous users are always offered the gift. Authenticated users are offered it only
         // when they have no valid package and are gift-eligible. Everyone else is offered a
         // purchase or upgrade.
         bool offerGift = !context.IsAuthenticated
-            || ((!context.Package.HasValue || context.Package.Value == Valmedex.Corelib.Enums.PackageEnum.Invalid) && context.IsGiftEligible);
+            || ((!context.Package.HasValue || context.Package.Value == PackageEnum.Invalid) && context.IsGiftEligible);
 
         if (offerGift)
         {
-            errorExMsg = "با فعال‌سازی اشتراک هدیه ۳روزه امکان دسترسی به اطلاعات بیشتری را برای خود فعال کنید";
-            errorMsgEn = "اشتراک ۳ روز هدیه";
+            offer = "با فعال‌سازی اشتراک هدیه ۳روزه امکان دسترسی به اطلاعات بیشتری را برای خود فعال کنید";
+            action = "اشتراک ۳ روز هدیه";
             actionType = RateLimitActionType.GiftSubscription;
         }
         else
         {
-            errorExMsg = "با خرید/ارتقا اشتراک امکان دسترسی به اطلاعات بیشتری را برای خود فعال کنید";
-            errorMsgEn = "خرید/ارتقا اشتراک";
+            offer = "با خرید/ارتقا اشتراک امکان دسترسی به اطلاعات بیشتری را برای خود فعال کنید";
+            action = "خرید/ارتقا اشتراک";
             actionType = RateLimitActionType.BuySubscription;
         }
         
-        StringBuilder finalErrorExMsgStr = new StringBuilder();
-        finalErrorExMsgStr.Append(errorExMsg);
-        finalErrorExMsgStr.AppendLine();
-        finalErrorExMsgStr.Append(". در غیر این صورت بعد از گذشت ");
-        finalErrorExMsgStr.Append(retryMessageTime);
-        finalErrorExMsgStr.Append(" مجددا تلاش کنید.");
-        string finalErrorExMsg = finalErrorExMsgStr.ToString();
+        StringBuilder solution = new StringBuilder();
+        solution.Append(offer);
+        solution.AppendLine();
+        solution.Append(". در غیر این صورت بعد از گذشت ");
+        solution.Append(retryMessageTime);
+        solution.Append(" مجددا تلاش کنید.");
 
-        // The second and third tuple items are returned in the order finalErrorExMsg, errorMsgEn,
-        // and the caller deconstructs them positionally.
-        return (finalErrorMsg, finalErrorExMsg, errorMsgEn, actionType);
+        return (reason.ToString(), solution.ToString(), action, actionType);
     }
 
     /// <summary>
