@@ -14,7 +14,7 @@ public static class ArvanVodServiceExtensions
             throw new ArgumentNullException(nameof(configuration), "ArvanVod configuration cannot be null.");
         }
 
-        // 1. Guard clauses for required properties
+        // Guard clauses for required properties
         if (string.IsNullOrWhiteSpace(configuration.ApiKey))
         {
             throw new ArgumentException("ArvanVod ApiKey must be provided.", nameof(configuration));
@@ -24,7 +24,6 @@ public static class ArvanVodServiceExtensions
             throw new ArgumentException("ArvanVod ChannelId must be provided.", nameof(configuration));
         }
 
-        // 2. Adapt the Configure call to pass the constructed object's properties directly
         services.Configure<ArvanVodSettings>(options =>
         {
             options.ApiKey = configuration.ApiKey;
@@ -32,14 +31,13 @@ public static class ArvanVodServiceExtensions
             options.BaseUrl = configuration.BaseUrl;
         });
 
-        // 3. Adapt IHttpClientFactory
-        services.AddHttpClient("ArvanVodClient", client =>
+        services.AddHttpClient(ArvanVodService.HttpClientName, client =>
         {
             client.BaseAddress = new Uri(configuration.BaseUrl);
             client.DefaultRequestHeaders.Add("Authorization", configuration.ApiKey);
         });
 
-        // 4. Register the concrete service implementation
+        // Register the concrete service implementation
         services.AddScoped<IArvanVodService, ArvanVodService>();
 
         return services;

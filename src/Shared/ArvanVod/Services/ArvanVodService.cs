@@ -26,11 +26,11 @@ namespace Valmedex.Corelib.Shared.ArvanVod.Services
             var client = _httpClientFactory.CreateClient(HttpClientName);
 
 
-            // Step 2: Encode filename and filetype using Base64
+            // Encode filename and filetype using Base64
             var encodedFileName = Convert.ToBase64String(Encoding.UTF8.GetBytes(fileName));
             var encodedFileType = Convert.ToBase64String(Encoding.UTF8.GetBytes(fileType));
 
-            // Step 3: Format the custom header value
+            // Format the custom header value
             var metadataHeader = $"filename {encodedFileName},filetype {encodedFileType}";
 
             using var request = new HttpRequestMessage(HttpMethod.Post, $"channels/{_settings.ChannelId}/files");

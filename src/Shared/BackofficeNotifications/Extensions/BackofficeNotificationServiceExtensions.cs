@@ -11,7 +11,7 @@ public static class BackofficeNotificationServiceExtensions
     public static IServiceCollection AddBackofficeNotificationClient(
         this IServiceCollection services,
         IConfiguration configuration,
-        string sectionName = "Backoffice",
+        string sectionName = BackofficeNotificationOptions.SectionName,
         int timeoutSeconds = 15)
     {
         services.Configure<BackofficeNotificationOptions>(

@@ -9,7 +9,7 @@ public static class IFormFileExtensions
     /// Checks in a fixed order: non-empty file, then default checks unless skipped, then custom
     /// rules in list order; the first failure is returned.
     /// </summary>
-    public static StorageOperationResult<bool> ValidateFile(this IFormFile file, ObjectStorageSettings _settings)
+    public static StorageOperationResult<bool> ValidateFile(this IFormFile file, ObjectStorageSettings settings)
     {
         try
         {
@@ -18,15 +18,15 @@ public static class IFormFileExtensions
                 return StorageOperationResult<bool>.Failure("File is null or empty");
 
             // Only run default validations if not explicitly disabled
-            if (!_settings.SkipDefaultValidations)
+            if (!settings.SkipDefaultValidations)
             {
-                var defaultValidationResult = RunDefaultValidations(file, _settings);
+                var defaultValidationResult = RunDefaultValidations(file, settings);
                 if (!defaultValidationResult.IsSuccess)
                     return defaultValidationResult;
             }
 
             // Always run custom validation rules
-            foreach (var rule in _settings.CustomValidationRules)
+            foreach (var rule in settings.CustomValidationRules)
             {
                 try
                 {
@@ -51,14 +51,14 @@ public static class IFormFileExtensions
         }
     }
 
-    private static StorageOperationResult<bool> RunDefaultValidations(IFormFile file, ObjectStorageSettings _settings)
+    private static StorageOperationResult<bool> RunDefaultValidations(IFormFile file, ObjectStorageSettings settings)
     {
         // The size check runs before the MIME check, so an oversized file of a disallowed type
         // reports size.
-        if (!ValidateFileSize(file, _settings))
-            return StorageOperationResult<bool>.Failure($"File size exceeds limit of {MaxSizeFor(file, _settings)} bytes");
+        if (!ValidateFileSize(file, settings))
+            return StorageOperationResult<bool>.Failure($"File size exceeds limit of {MaxSizeFor(file, settings)} bytes");
 
-        if (!ValidateMimeType(file, _settings))
+        if (!ValidateMimeType(file, settings))
             return StorageOperationResult<bool>.Failure($"Unsupported MIME type: {file.ContentType}");
 
         return StorageOperationResult<bool>.Success(true);
@@ -70,20 +70,20 @@ public static class IFormFileExtensions
         return file is { Length: > 0 };
     }
 
-    private static bool ValidateFileSize(IFormFile file, ObjectStorageSettings _settings)
+    private static bool ValidateFileSize(IFormFile file, ObjectStorageSettings settings)
     {
-        var maxAllowed = MaxSizeFor(file, _settings);
+        var maxAllowed = MaxSizeFor(file, settings);
         // A file exactly at the limit passes.
         return file.Length <= maxAllowed;
     }
 
     // Lookup matches ContentType exactly as the client sent it, with the dictionary's default
     // comparer.
-    private static long MaxSizeFor(IFormFile file, ObjectStorageSettings _settings) =>
-        _settings.MimeTypeMaxSizes.GetValueOrDefault(file.ContentType, _settings.DefaultMaxSize);
+    private static long MaxSizeFor(IFormFile file, ObjectStorageSettings settings) =>
+        settings.MimeTypeMaxSizes.GetValueOrDefault(file.ContentType, settings.DefaultMaxSize);
 
-    private static bool ValidateMimeType(IFormFile file, ObjectStorageSettings _settings)
+    private static bool ValidateMimeType(IFormFile file, ObjectStorageSettings settings)
     {
-        return _settings.AllowedMimeTypes.Contains(file.ContentType);
+        return settings.AllowedMimeTypes.Contains(file.ContentType);
     }
 }

@@ -27,8 +27,7 @@ public class SlackService
     /// </summary>
     public SlackWebApiClient GetSlackClient()
     {
-        var client = SlackClient ?? (SlackClient = new SlackWebApiClient(SlackSetting.AccessToken));
-        return client;
+        return SlackClient ??= new SlackWebApiClient(SlackSetting.AccessToken);
     }
     /// <summary>
     /// Throws before any network call when no access token is configured; accessory is optional and

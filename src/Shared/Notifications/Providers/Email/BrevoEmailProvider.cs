@@ -3,7 +3,7 @@ using System.Text.Json;
 using Microsoft.Extensions.Options;
 using Valmedex.Corelib.Shared.Notifications.Models;
 using brevo_csharp.Api;
-using to_model = brevo_csharp.Model;
+using brevo_csharp.Model;
 
 namespace Valmedex.Corelib.Shared.Notifications.Providers.Email;
 
@@ -22,7 +22,7 @@ public sealed class BrevoEmailProvider : IEmailProvider
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var client = new brevo_csharp.Api.TransactionalEmailsApi(new brevo_csharp.Client.Configuration
+        var client = new TransactionalEmailsApi(new brevo_csharp.Client.Configuration
         {
             Timeout = _options.TimeoutMilliseconds,
             ApiKey =
@@ -32,12 +32,12 @@ public sealed class BrevoEmailProvider : IEmailProvider
 
         });
 
-        var sender = new to_model.SendSmtpEmailSender(_options.FromName, _options.FromEmail);
-        var toList = new List<to_model.SendSmtpEmailTo>
+        var sender = new SendSmtpEmailSender(_options.FromName, _options.FromEmail);
+        var toList = new List<SendSmtpEmailTo>
         {
-            new to_model.SendSmtpEmailTo(message.ToEmail, message.ToName)
+            new SendSmtpEmailTo(message.ToEmail, message.ToName)
         };
-        var emailBody = new to_model.SendSmtpEmail(
+        var emailBody = new SendSmtpEmail(
             sender,
             toList,
             htmlContent: message.IsHtml ? message.Body : null,
