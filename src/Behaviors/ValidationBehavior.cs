@@ -25,14 +25,14 @@ public class ValidationBehavior<TRequest, TResponse> : IPipelineBehavior<TReques
 
         // Only the first failure is kept, so the client sees one error message even if several
         // rules fail.
-        var failures = validationResults
+        var firstFailure = validationResults
             .Where(validationResult => !validationResult.IsValid)
-            .SelectMany(validationFailure => validationFailure.Errors)
+            .SelectMany(validationResult => validationResult.Errors)
             .FirstOrDefault();
 
-        if (failures is not null)
+        if (firstFailure is not null)
         {
-            throw new ValidationException(failures.ErrorMessage);
+            throw new ValidationException(firstFailure.ErrorMessage);
         }
 
         return await next(cancellationToken);

@@ -38,44 +38,43 @@ public class ApiResultFilterAttribute : ActionFilterAttribute
                 StatusCode = okResult.StatusCode
             };
         }
-        else if (context.Result is ObjectResult objectResult1 && objectResult1.StatusCode == 400)
+        else if (context.Result is ObjectResult badRequestResult && badRequestResult.StatusCode == StatusCodes.Status400BadRequest)
         {
             string? messages = null;
-            if (objectResult1.Value is ValidationProblemDetails problemDetails)
+            if (badRequestResult.Value is ValidationProblemDetails problemDetails)
             {
                 messages = string.Join(" | ",
                     problemDetails.Errors.SelectMany(p => p.Value).Distinct());
             }
-            else if (objectResult1.Value is SerializableError errors)
+            else if (badRequestResult.Value is SerializableError errors)
             {
                 messages = string.Join(" | ",
                     errors.SelectMany(p => (string[])p.Value).Distinct());
             }
-            else if (objectResult1.Value is not null &&
-                     objectResult1.Value is not ProblemDetails)
+            else if (badRequestResult.Value is not null &&
+                     badRequestResult.Value is not ProblemDetails)
             {
-                messages = objectResult1.Value.ToString();
+                messages = badRequestResult.Value.ToString();
             }
 
             var apiResult = new ApiResult(false, ApiResultStatusCode.BadRequest, messages);
             context.Result = new JsonResult(apiResult)
             {
-                StatusCode = objectResult1.StatusCode
+                StatusCode = badRequestResult.StatusCode
             };
         }
-        else if (context.Result is ObjectResult objectResult2 && objectResult2.StatusCode == 404)
+        else if (context.Result is ObjectResult notFoundResult && notFoundResult.StatusCode == StatusCodes.Status404NotFound)
         {
-            ApiResult apiResult;
             string? messages = null;
-            if (objectResult2.Value is not null &&
-                     objectResult2.Value is not ProblemDetails)
+            if (notFoundResult.Value is not null &&
+                     notFoundResult.Value is not ProblemDetails)
             {
-                messages = objectResult2.Value.ToString();
+                messages = notFoundResult.Value.ToString();
             }
-           apiResult = new ApiResult(false, ApiResultStatusCode.NotFound, messages);
+            var apiResult = new ApiResult(false, ApiResultStatusCode.NotFound, messages);
             context.Result = new JsonResult(apiResult)
             {
-                StatusCode = objectResult2.StatusCode
+                StatusCode = notFoundResult.StatusCode
             };
         }
         else if (context.Result is ContentResult contentResult)

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Valmedex.Corelib.Abstractions;
 using Valmedex.Corelib.Models;
 
@@ -15,10 +16,8 @@ public class ModelStateValidatorAttribute : ActionFilterAttribute
 
         if (!context.ModelState.IsValid)
         {
-            var badRequestObjectResult = new JsonResult(new ApiResult<Microsoft.AspNetCore.Mvc.ModelBinding.ModelStateDictionary>(false, ApiResultStatusCode.BadRequest, context.ModelState))
-                                               { StatusCode = 400};
-
-            context.Result = badRequestObjectResult;
+            context.Result = new JsonResult(new ApiResult<ModelStateDictionary>(false, ApiResultStatusCode.BadRequest, context.ModelState))
+                                               { StatusCode = StatusCodes.Status400BadRequest };
         }
         base.OnActionExecuting(context);
     }

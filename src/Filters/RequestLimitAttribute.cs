@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.DependencyInjection;
 using OpenTelemetry.Trace;
 using Valmedex.Corelib.Abstractions;
 using Valmedex.Corelib.Extensions;
@@ -28,7 +29,7 @@ public class RequestLimitAttribute : System.Attribute, IActionFilter
             return;
         }
 
-        var memoryCache = (IMemoryCache)context.HttpContext.RequestServices.GetService(typeof(IMemoryCache));
+        var memoryCache = context.HttpContext.RequestServices.GetService<IMemoryCache>();
         RequestModel requestModel;
         if (!memoryCache.TryGetValue("request" + ip, out requestModel))
         {
@@ -61,7 +62,7 @@ public class RequestLimitAttribute : System.Attribute, IActionFilter
             context.HttpContext.Request.Headers["Referer"].First().Contains("rasm.io"))
         {
             var apiResult = new ApiResult(false, ApiResultStatusCode.BadRequest, "تعداد صفحات بازدید شده شما زیاد بوده. لطفا دقایقی صبر کنید سپس دوباره امتحان کنید: " + ip);
-            context.Result = new JsonResult(apiResult) { StatusCode = 400 };
+            context.Result = new JsonResult(apiResult) { StatusCode = StatusCodes.Status400BadRequest };
             return;
         }
         if (context.HttpContext.Request.Headers.ContainsKey("Authorization"))
@@ -90,22 +91,22 @@ public class RequestLimitAttribute : System.Attribute, IActionFilter
 
             if (requestModel.Time.Count % 10 == 0)
             {
-                var hh = "";
+                var headers = "";
                 foreach (var key in context.HttpContext.Request.Headers.Keys)
                 {
                     if (string.Equals(key, "Authorization", StringComparison.OrdinalIgnoreCase) || string.Equals(key, "Cookie", StringComparison.OrdinalIgnoreCase))
                         continue;
-                    hh += key + ": " + context.HttpContext.Request.Headers[key].First() + "\n";
+                    headers += key + ": " + context.HttpContext.Request.Headers[key].First() + "\n";
                 }
                 // The path is read now: the background task may run after the request has ended.
                 var path = context.HttpContext.Request.Path.Value;
                 Task.Run(() => StaticHelpers.BaleAsync("R: " + ip + " " + visitCount.ToString() + " / " + requestModel.Time.Count.ToString() + "\n" + userAgent + "\n" +
-                        path + "\n" + hh));
+                        path + "\n" + headers));
 
             }
 
             var apiResult = new ApiResult(false, ApiResultStatusCode.BadRequest, "تعداد صفحات بازدید شده شما زیاد بوده. لطفا دقایقی صبر کنید سپس دوباره امتحان کنید: " + ip);
-            context.Result = new JsonResult(apiResult) { StatusCode = 400 };
+            context.Result = new JsonResult(apiResult) { StatusCode = StatusCodes.Status400BadRequest };
 
         }
         lock (requestModel.Time)
@@ -127,10 +128,10 @@ public class RequestLimitAttribute : System.Attribute, IActionFilter
     }
 
 
-    private string GetUserIP(Microsoft.AspNetCore.Http.HttpRequest Request)
+    private string GetUserIP(HttpRequest request)
     {
         // Forwarded headers count only behind a trusted proxy (AddValmedexClientIp); otherwise the
         // connection's own address is used, since a client can write any header it likes.
-        return Request.GetTrustedClientIpString();
+        return request.GetTrustedClientIpString();
     }
 }

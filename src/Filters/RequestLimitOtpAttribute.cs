@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.DependencyInjection;
 using Valmedex.Corelib.Abstractions;
 using Valmedex.Corelib.Extensions;
 using Valmedex.Corelib.Helpers;
@@ -22,7 +23,7 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
         if (RequestLimitAttribute.IgnoreRequestLimitForIp(ip))
             return;
 
-        var memoryCache = (IMemoryCache)context.HttpContext.RequestServices.GetService(typeof(IMemoryCache));
+        var memoryCache = context.HttpContext.RequestServices.GetService<IMemoryCache>();
         RequestModel requestModel;
         // OTP attempts have a key of their own, apart from the page visits that [RequestLimit] counts.
         if (!memoryCache.TryGetValue("requestOtp" + ip, out requestModel))
@@ -56,19 +57,19 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
 
             try
             {
-                var hh = "";
+                var headers = "";
                 var userAgent = context.HttpContext.Request.GetUserAgent();
                 foreach (var key in context.HttpContext.Request.Headers.Keys)
                 {
                     if (string.Equals(key, "Authorization", StringComparison.OrdinalIgnoreCase) || string.Equals(key, "Cookie", StringComparison.OrdinalIgnoreCase))
                         continue;
-                    hh += key + ": " + context.HttpContext.Request.Headers[key].First() + "\n";
+                    headers += key + ": " + context.HttpContext.Request.Headers[key].First() + "\n";
                 }
 
                 // The path is read now: the background task may run after the request has ended.
                 var path = context.HttpContext.Request.Path.Value;
                 Task.Run(() => StaticHelpers.BaleAsync("OTP: " + ip + " " + visitCount.ToString() + " / " + requestModel.Time.Count.ToString() + "\n" + userAgent + "\n" +
-                        path + "\n" + hh));
+                        path + "\n" + headers));
 
 
             }
@@ -78,7 +79,7 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
             }
 
             var apiResult = new ApiResult(false, ApiResultStatusCode.BadRequest, "به دلیل تلاش‌های بیش از حد، درحال حاضر نمی‌توانید به سایت ورود کنید. لطفا پس از 10 دقیقه تلاش کنید.");
-            context.Result = new JsonResult(apiResult) { StatusCode = 200 };
+            context.Result = new JsonResult(apiResult) { StatusCode = StatusCodes.Status200OK };
 
         }
         lock (requestModel.Time)
@@ -89,11 +90,11 @@ public class RequestLimitOtpAttribute : System.Attribute, IActionFilter
     {
 
     }
-    private string GetUserIP(Microsoft.AspNetCore.Http.HttpRequest Request)
+    private string GetUserIP(HttpRequest request)
     {
         // Forwarded headers count only behind a trusted proxy (AddValmedexClientIp); otherwise the
         // connection's own address is used, since a client can write any header it likes.
-        return Request.GetTrustedClientIpString();
+        return request.GetTrustedClientIpString();
     }
 
 }

@@ -110,16 +110,16 @@ public class CustomExceptionHandlerMiddleware
 
             await ReturnResult();
         }
-        catch (Exception jobExecutionException)
+        catch (Exception exception)
         {
-            _logger.LogError(jobExecutionException, jobExecutionException.Message);
+            _logger.LogError(exception, exception.Message);
 
             if (_env.IsDevelopment() || _env.IsQa() || _env.IsStaging())
             {
                 var dict = new Dictionary<string, string>
                 {
-                    { "Exception", jobExecutionException.Message },
-                    { "StackTrace", jobExecutionException.StackTrace! }
+                    { "Exception", exception.Message },
+                    { "StackTrace", exception.StackTrace! }
                 };
                 message = JsonSerializer.Serialize(dict);
             }
@@ -200,7 +200,7 @@ public class CustomExceptionHandlerMiddleware
 
         // This sets only the codes and never the message, so forbidden responses carry no details
         // in any environment.
-        void SetForbiddenBadRequestCode(Exception validationException)
+        void SetForbiddenBadRequestCode(Exception exception)
         {
             httpStatusCode = HttpStatusCode.Forbidden;
             apiStatusCode = ApiResultStatusCode.BadRequest;

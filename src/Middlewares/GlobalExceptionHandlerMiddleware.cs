@@ -303,8 +303,6 @@ public sealed class GlobalExceptionHandlerMiddleware : IDisposable
     private Task<Dictionary<string, object?>> CreateErrorResponse(
         HttpContext context, Exception ex, (int StatusCode, string Message, string? ApiStatusCode) mapping, SentryId? sentryId)
     {
-        var response = new Dictionary<string, object?>();
-
         var (errorCode, message, apiStatusCode) = mapping;
 
         // Set status code (response may already be started)
@@ -323,7 +321,7 @@ public sealed class GlobalExceptionHandlerMiddleware : IDisposable
 
         // Only expose the internal ApiStatusCode. HttpStatusCode (errorCode) is
         // already exposed via the actual HTTP response status line.
-        response = result.ToDictionary();
+        Dictionary<string, object?> response = result.ToDictionary();
         if (!string.IsNullOrEmpty(apiStatusCode))
             response["apiStatusCode"] = apiStatusCode;
 

@@ -41,12 +41,12 @@ public class ApiKeyAttribute : Attribute, IAsyncActionFilter
 
     private bool IsApiKeyMatch(StringValues suppliedApiKey)
     {
-        var id = (string?)suppliedApiKey;
-        if (id is null)
+        string? suppliedKey = suppliedApiKey;
+        if (suppliedKey is null)
             return false;
 
         byte[] expectedKeyBytes = Encoding.UTF8.GetBytes(ApiKey);
-        byte[] suppliedKeyBytes = Encoding.UTF8.GetBytes(id);
+        byte[] suppliedKeyBytes = Encoding.UTF8.GetBytes(suppliedKey);
 
         return CryptographicOperations.FixedTimeEquals(expectedKeyBytes, suppliedKeyBytes);
     }

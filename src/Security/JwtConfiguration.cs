@@ -31,15 +31,12 @@ public static class JwtConfiguration
 
         services.AddAuthentication(option =>
         {
-            option.DefaultAuthenticateScheme = "Bearer";
-            option.DefaultChallengeScheme = "Bearer";
-            option.DefaultScheme = "Bearer";
+            option.DefaultAuthenticateScheme = JwtBearerDefaults.AuthenticationScheme;
+            option.DefaultChallengeScheme = JwtBearerDefaults.AuthenticationScheme;
+            option.DefaultScheme = JwtBearerDefaults.AuthenticationScheme;
         })
                     .AddJwtBearer(option =>
                     {
-                        var key = Encoding.UTF8.GetBytes(securitySettings.Jwt.SecretKey);
-                        var encryptKey = Encoding.UTF8.GetBytes(securitySettings.Jwt.EncryptKey);
-
                         TokenValidationParameters tokenValidationParameters = new()
                         {
                             ClockSkew = TimeSpan.Zero,
@@ -73,12 +70,12 @@ public static class JwtConfiguration
                             },
                             OnAuthenticationFailed = context =>
                             {
-                                if (context.Exception is Microsoft.IdentityModel.Tokens.SecurityTokenExpiredException)
+                                if (context.Exception is SecurityTokenExpiredException)
                                 {
-                                    context.Response.StatusCode = 401;
+                                    context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                                     context.Response.ContentType = "application/json";
 
-                                    ApiResult apiResult = new(false, Models.ApiResultStatusCode.UnAuthorized, Models.ApiResultStatusCode.UnAuthorized.ToDisplay());
+                                    ApiResult apiResult = new(false, ApiResultStatusCode.UnAuthorized, ApiResultStatusCode.UnAuthorized.ToDisplay());
 
                                     return context.Response.WriteAsJsonAsync(apiResult);
                                 }

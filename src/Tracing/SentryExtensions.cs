@@ -132,12 +132,10 @@ namespace Valmedex.Corelib.Tracing
             options.AddExceptionFilterForType<ForbiddenException>();
             options.AddExceptionFilterForType<PackageExpiredException>();
             // Returning null drops the event.
-            options.SetBeforeSend(event_ =>
+            options.SetBeforeSend(sentryEvent =>
             {
-                if (event_ != null)
+                if (sentryEvent != null)
                 {
-                    var sentryEvent = event_;
-
                     // Prefer explicit level config over the bool shortcut
                     if (sentryConfig.MinimumEventLevel is not null)
                     {
@@ -157,7 +155,7 @@ namespace Valmedex.Corelib.Tracing
 
                 }
 
-                return event_;
+                return sentryEvent;
             });
         }
 
