@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
@@ -78,7 +79,7 @@ public class CustomEfLoggerConfiguration : ILoggerProvider
             // Only command executed events (id 20101) in the database command category get the
             // console box.
             if (_categoryName == DbLoggerCategory.Database.Command.Name &&
-                eventId.Id == CoreEventId.CommandExecuted.Id)
+                eventId.Id == RelationalEventId.CommandExecuted.Id)
             {
                 var originalMessage = formatter(state, exception);
                 var logBuilder = new StringBuilder();
@@ -98,9 +99,7 @@ public class CustomEfLoggerConfiguration : ILoggerProvider
 
                 // Extraction never throws; on failure it returns empty SQL and an empty
                 // dictionary.
-                var extractionResult = ExtractSqlAndParameters(originalMessage, eventId);
-                string rawSql = extractionResult.SqlCommandText;
-                Dictionary<string, string> parameters = extractionResult.Parameters;
+                var (rawSql, parameters) = ExtractSqlAndParameters(originalMessage, eventId);
 
                 if (!string.IsNullOrWhiteSpace(rawSql))
                 {
@@ -173,7 +172,7 @@ public class CustomEfLoggerConfiguration : ILoggerProvider
                     if (!string.IsNullOrWhiteSpace(parametersString))
                     {
                         var paramMatches = ParameterRegex.Matches(parametersString);
-                        foreach (Match pMatch in paramMatches.Cast<Match>())
+                        foreach (Match pMatch in paramMatches)
                         {
                             if (pMatch.Groups["name"].Success && pMatch.Groups["value"].Success)
                             {
@@ -288,10 +287,5 @@ public class CustomEfLoggerConfiguration : ILoggerProvider
         private NullScope() { }
         public void Dispose() { }
         public static NullScope Instance { get; } = new NullScope();
-    }
-
-    private static class CoreEventId
-    {
-        public static (int Id, string Name) CommandExecuted = (20101, "CommandExecuted");
     }
 }

@@ -19,15 +19,15 @@ public static class UrlHelperConfiguration
         services.AddSingleton<IActionContextAccessor, ActionContextAccessor>();
         // Built per request from the current action context, so it can only be resolved while an
         // action is executing.
-        services.AddScoped<IUrlHelper>(implementationFactory =>
+        services.AddScoped<IUrlHelper>(serviceProvider =>
         {
-            var actionContext = implementationFactory.GetService<IActionContextAccessor>().ActionContext;
-            return implementationFactory.GetRequiredService<IUrlHelperFactory>().GetUrlHelper(actionContext);
+            var actionContext = serviceProvider.GetService<IActionContextAccessor>().ActionContext;
+            return serviceProvider.GetRequiredService<IUrlHelperFactory>().GetUrlHelper(actionContext);
         });
         // Scoped so it shares the same request-bound IUrlHelper.
-        services.AddScoped(implementationFactory =>
+        services.AddScoped(serviceProvider =>
         {
-            var urlHelper = implementationFactory.GetService<IUrlHelper>();
+            var urlHelper = serviceProvider.GetService<IUrlHelper>();
             return new PagingMetadataHelper(urlHelper);
         });
         services.AddSingleton<IWebHelper, WebHelper>();

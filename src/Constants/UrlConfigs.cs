@@ -10,9 +10,6 @@ public static class UrlConfigs
     public static string GetCompanyInfoDetailByCompanyId(long companyId) =>
         $"{BaseUrl}/api/CompanyInfo/Aggregator/GetCompanyInfoDetailByCompanyId?CompanyId={companyId}";
 
-    /// <summary>
-    /// Repeats the host literally instead of using BaseUrl, so changing the host needs two edits.
-    /// </summary>
     public static string CreateMessage() =>
-        $"https://ciback.example/api/CompanyInfo/Message/CreateMessage";
+        $"{BaseUrl}/api/CompanyInfo/Message/CreateMessage";
 }
