@@ -119,8 +119,7 @@ public static class ObjectExtensions
             return null;
         }
         var json = JsonSerializer.Serialize(obj);
-        var serializedResult = Encoding.UTF8.GetBytes(json);
-        return serializedResult;
+        return Encoding.UTF8.GetBytes(json);
     }
 
     /// <summary>
@@ -129,8 +128,7 @@ public static class ObjectExtensions
     public static T DeSerialize<T>(this byte[] arrBytes)
     {
         var encodedString = Encoding.UTF8.GetString(arrBytes);
-        var obj = JsonSerializer.Deserialize<T>(encodedString);
-        return obj;
+        return JsonSerializer.Deserialize<T>(encodedString);
 
     }
 

@@ -45,9 +45,7 @@ internal class NodeId
 
         // Example with 6 random bits: macId 5 and randomId 9 give (5 << 6) | 9 = 329. The mask
         // keeps the result within macBits + randomBits.
-        var nodeId = ((macId << _randomBits) | randomId) & _maxNodeId;
-
-        return nodeId;
+        return ((macId << _randomBits) | randomId) & _maxNodeId;
     }
 
     private int GetMacId()
@@ -69,8 +67,6 @@ internal class NodeId
         rNumberGenerator.GetBytes(bytes);
         var intVal = BitConverter.ToUInt32(bytes, 0);
         // Keeps the top randomBits bits of a random 32-bit value; with 6 bits the shift is 26.
-        var res = (int)((intVal >> (32 - _randomBits)) & _maxRandomId);
-
-        return res;
+        return (int)((intVal >> (32 - _randomBits)) & _maxRandomId);
     }
 }

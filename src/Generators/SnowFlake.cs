@@ -85,10 +85,9 @@ public class SnowFlake
                 _lastTimestamp = timestamp;
                 // Example: timestamp 1000, node 5, sequence 3 gives (1000 << 22) | (5 << 10) | 3 =
                 // 4194309123.
-                var id = (timestamp << TimespanShiftBits) |
-                         ((long)_nodeId << NodeIdShiftBits) |
-                         _sequence;
-                return id;
+                return (timestamp << TimespanShiftBits) |
+                       ((long)_nodeId << NodeIdShiftBits) |
+                       _sequence;
             }
         }
         catch (Exception e)

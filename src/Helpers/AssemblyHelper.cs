@@ -11,9 +11,8 @@ namespace Valmedex.Corelib.Helpers
         /// </summary>
         public static Type GetSingleType(Type sourceAssembley, string entityName)
         {
-            var type = sourceAssembley.Assembly.GetExportedTypes()
+            return sourceAssembley.Assembly.GetExportedTypes()
             .SingleOrDefault(a => a.IsClass && !a.IsAbstract && a.Name.Equals(entityName));
-            return type;
         }
     }
 }

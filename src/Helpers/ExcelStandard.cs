@@ -77,7 +77,7 @@ namespace Valmedex.Corelib.Helpers
           // Use reflection to get property names, to create table, Only first time, others will follow
           if (oProps == null)
           {
-              oProps = ((Type)rec.GetType()).GetProperties();
+              oProps = rec.GetType().GetProperties();
  
               foreach (PropertyInfo pi in oProps)
               {
@@ -89,7 +89,7 @@ namespace Valmedex.Corelib.Helpers
                   // Header is the Display name when set, else the property name; two equal headers
                   // throw on Add.
                   var displayName =
-                   (pi.GetCustomAttribute(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute)) as System.ComponentModel.DataAnnotations.DisplayAttribute)?.Name
+                   pi.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>()?.Name
                    ?? pi.Name;
                   // Numeric columns are strings so they can hold the grouped text from ToNumeric.
                   if (IsNumber(colType))
@@ -104,7 +104,7 @@ namespace Valmedex.Corelib.Helpers
           foreach (PropertyInfo pi in oProps)
           {
               var displayName =
-                   (pi.GetCustomAttribute(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute)) as System.ComponentModel.DataAnnotations.DisplayAttribute)?.Name
+                   pi.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>()?.Name
                    ?? pi.Name;
               // Numbers go value, text, decimal, "N0": 1234567.8 becomes "1,234,568" under en-US;
               // text with an exponent, such as 1E-07, parses too.
@@ -140,7 +140,7 @@ namespace Valmedex.Corelib.Helpers
           // Use reflection to get property names, to create table, Only first time, others will follow
           if (oProps == null)
           {
-              oProps = ((Type)rec.GetType()).GetProperties();
+              oProps = rec.GetType().GetProperties();
  
               foreach (PropertyInfo pi in oProps)
               {
@@ -148,7 +148,7 @@ namespace Valmedex.Corelib.Helpers
  
                   if (colType.IsGenericType && colType.GetGenericTypeDefinition() == typeof(Nullable<>)) colType = colType.GetGenericArguments()[0];
                   var displayName =
-                   (pi.GetCustomAttribute(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute)) as System.ComponentModel.DataAnnotations.DisplayAttribute)?.Name
+                   pi.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>()?.Name
                    ?? pi.Name;
                   if (IsNumber(colType))
                       dtReturn.Columns.Add(new DataColumn(displayName, typeof(string)));
@@ -162,7 +162,7 @@ namespace Valmedex.Corelib.Helpers
           foreach (PropertyInfo pi in oProps)
           {
               var displayName =
-                   (pi.GetCustomAttribute(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute)) as System.ComponentModel.DataAnnotations.DisplayAttribute)?.Name
+                   pi.GetCustomAttribute<System.ComponentModel.DataAnnotations.DisplayAttribute>()?.Name
                    ?? pi.Name;
               if (IsNumber(pi.PropertyType))
                   dr[displayName] = (pi.GetValue(rec, null)?.ToString().ToDecimal().ToNumeric() ?? (object)pi.GetValue(rec, null)) ?? DBNull.Value;
@@ -209,7 +209,7 @@ namespace Valmedex.Corelib.Helpers
             if (dateTime.Value.Year>623)
             {
                 System.Globalization.PersianCalendar persianCalendar = new System.Globalization.PersianCalendar();
-                return new string((persianCalendar.GetYear(dateTime.Value) + "/" + persianCalendar.GetMonth(dateTime.Value) + "/" + persianCalendar.GetDayOfMonth(dateTime.Value) + "-" + persianCalendar.GetHour(dateTime.Value) + ":" + persianCalendar.GetMinute(dateTime.Value) + ":" + persianCalendar.GetSecond(dateTime.Value)).AsSpan());
+                return persianCalendar.GetYear(dateTime.Value) + "/" + persianCalendar.GetMonth(dateTime.Value) + "/" + persianCalendar.GetDayOfMonth(dateTime.Value) + "-" + persianCalendar.GetHour(dateTime.Value) + ":" + persianCalendar.GetMinute(dateTime.Value) + ":" + persianCalendar.GetSecond(dateTime.Value);
             }
         }
 

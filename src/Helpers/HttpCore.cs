@@ -45,7 +45,7 @@ namespace Valmedex.Corelib.Helpers
             var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                return streamReader.ReadToEnd().ToString();
+                return streamReader.ReadToEnd();
             }
         }
     }

@@ -49,7 +49,7 @@ namespace Valmedex.Corelib.Helpers
             try
             {
                 // The id array travels as a JSON body on a GET request.
-                var backCompanyDataRequest = new HttpRequestMessage(HttpMethod.Get, $"https://api.example/api/v2/Companies/DeleteCompaniesCache")
+                var request = new HttpRequestMessage(HttpMethod.Get, $"https://api.example/api/v2/Companies/DeleteCompaniesCache")
                 {
                     Content = new StringContent(JsonSerializer.Serialize(companiesIds), Encoding.UTF8, "application/json"),
                     Headers =          
@@ -59,7 +59,7 @@ namespace Valmedex.Corelib.Helpers
                 };
 
                 // Send is synchronous and blocks the calling thread until the response arrives.
-                var response = client.Send(backCompanyDataRequest);
+                var response = client.Send(request);
                 // Only 200 counts as success; any other status, or any exception, yields false.
                 return response.StatusCode == HttpStatusCode.OK;
             }
@@ -74,7 +74,7 @@ namespace Valmedex.Corelib.Helpers
                 return true;
             try
             {
-                var backCompanyDataRequest = new HttpRequestMessage(HttpMethod.Get, $"https://api.example/api/v2/Person/DeletePersonCache?personId={personId}")
+                var request = new HttpRequestMessage(HttpMethod.Get, $"https://api.example/api/v2/Person/DeletePersonCache?personId={personId}")
                 {
                     Headers =          
                         {                
@@ -82,7 +82,7 @@ namespace Valmedex.Corelib.Helpers
                         }
                 };
 
-                var response = client.Send(backCompanyDataRequest);
+                var response = client.Send(request);
                 return response.StatusCode == HttpStatusCode.OK;
             }
             catch

@@ -38,14 +38,12 @@ namespace Valmedex.Corelib.Helpers
                         matrix[0, j] = j;
                     }
 
-                    int[] array = new int[3]
+                    matrix[i, j] = new[]
                     {
                         matrix[i - 1, j] + 1,
                         matrix[i, j - 1] + 1,
                         matrix[i - 1, j - 1] + cost
-                    };
-
-                    matrix[i, j] = Enumerable.Min(array);
+                    }.Min();
                     // A swap needs two characters of history on each side, hence i > 1 and j > 1.
                     if (i > 1 && j > 1 && original[i - 1] == modified[j - 2] && original[i - 2] == modified[j - 1])
                     {

@@ -56,7 +56,7 @@ namespace Valmedex.Corelib.Helpers
             string? prevLink = pagedList.HasPrevious ? CreateResourceUri(actionName, parameters, ResourceUriType.PreviousPage) : null;
             string? nextLink = pagedList.HasNext ? CreateResourceUri(actionName, parameters, ResourceUriType.NextPage) : null;
 
-            var paginationMetadata = new PaginationMetadata
+            return new PaginationMetadata
             {
                 TotalCount = pagedList.TotalCount,
                 PageSize = pagedList.PageSize,
@@ -65,7 +65,6 @@ namespace Valmedex.Corelib.Helpers
                 PreviousePageLink = prevLink!,
                 NextPageLink = nextLink!
             };
-            return paginationMetadata;
         }
     }
 }

@@ -50,11 +50,11 @@ public static class StaticHelpers
     /// </summary>
     public static async Task<string> N8N(string type, params string[] args)
     {
-        using var h = new HttpClient();
+        using var client = new HttpClient();
         var baseUrl = ValmedexLegacyConfig.Current.N8nBaseUrl.TrimEnd('/');
         // Arguments are joined with "&" exactly as given, with no encoding, e.g. ("a=1", "b=2")
         // gives "?a=1&b=2".
-        return await h.GetStringAsync($"{baseUrl}/webhook/{type}?{string.Join("&", args)}");
+        return await client.GetStringAsync($"{baseUrl}/webhook/{type}?{string.Join("&", args)}");
     }
 
     /// <summary>

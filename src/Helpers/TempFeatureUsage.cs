@@ -82,14 +82,12 @@ public class TempFeatureUsage
         {
             await session.ExecuteWriteAsync(async transaction =>
             {
-                var result = await transaction.RunAsync(LogFeatureQuery, new
+                return await transaction.RunAsync(LogFeatureQuery, new
                 {
                     userId = userId,
                     featureName = feature.GetFeatureName(),
                     version = version
                 });
-
-                return result;
             });
 
             Console.WriteLine("Feature usage logged successfully.");

@@ -13,10 +13,10 @@ namespace Valmedex.Corelib.Utilities
         {
             if (string.IsNullOrEmpty(input)|| string.IsNullOrWhiteSpace(input)) return null;
             Span<byte> inputBytes = Encoding.UTF8.GetBytes(input);
-            // An MD5 digest is always 16 bytes, so the buffer fits exactly and stays on the stack.
-            Span<byte> hashBytes = stackalloc byte[16];
+            // An MD5 digest is always MD5.HashSizeInBytes long, so the buffer fits exactly and stays on the stack.
+            Span<byte> hashBytes = stackalloc byte[MD5.HashSizeInBytes];
 
-            if (!MD5.TryHashData(inputBytes, hashBytes, out int bytesWritten) || bytesWritten != 16)
+            if (!MD5.TryHashData(inputBytes, hashBytes, out int bytesWritten) || bytesWritten != MD5.HashSizeInBytes)
             {
                 return null; // hashing failed
             }

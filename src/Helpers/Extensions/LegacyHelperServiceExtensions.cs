@@ -17,7 +17,7 @@ public static class LegacyHelperServiceExtensions
     public static IServiceCollection AddValmedexLegacyHelpers(
         this IServiceCollection services,
         IConfiguration configuration,
-        string sectionName = "ValmedexLegacyHelpers")
+        string sectionName = LegacyHelperOptions.SectionName)
     {
         ArgumentNullException.ThrowIfNull(services);
         ArgumentNullException.ThrowIfNull(configuration);
