@@ -25,7 +25,7 @@ public class SnowFlake
     private static readonly long CustomEpoch = new DateTimeOffset(2019, 12, 6, 0, 0, 0, TimeSpan.Zero).ToUnixTimeMilliseconds();
     private const int NodeIdShiftBits = SequenceBits;
 
-    private const int MacBitsCountInNodId = 6;
+    private const int MacBitsCountInNodeId = 6;
     private const int RandomBitsCountInNodeId = 6;
 
     private readonly int _nodeId;
@@ -46,7 +46,7 @@ public class SnowFlake
     private SnowFlake()
     {
         // 6 MAC-hash bits plus 6 random bits give exactly the 12 node bits.
-        _nodeId = new NodeId(MacBitsCountInNodId, RandomBitsCountInNodeId).GetValue();
+        _nodeId = new NodeId(MacBitsCountInNodeId, RandomBitsCountInNodeId).GetValue();
     }
 
     public int NodeId => _nodeId;
