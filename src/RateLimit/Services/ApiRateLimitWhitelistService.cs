@@ -285,7 +285,7 @@ namespace Valmedex.Corelib.RateLimit.Services
         /// <returns>True if the address is present and not the "unknown" fallback.</returns>
         private static bool IsUsableAddress(string? ipAddress)
             => !string.IsNullOrWhiteSpace(ipAddress)
-               && !string.Equals(ipAddress, "unknown", System.StringComparison.Ordinal);
+               && !string.Equals(ipAddress, RateLimitIpNormalizer.UnknownIpBucket, StringComparison.Ordinal);
 
         /// <summary>
         /// Shortens a user agent for logging.
